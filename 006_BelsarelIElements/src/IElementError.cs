@@ -1,0 +1,6 @@
+namespace Belsarel.IElements {
+	public interface IElementError {
+		void addError(ErrorType type);
+		long getErrorCount(ErrorType type);
+	}
+}

@@ -1,0 +1,6 @@
+namespace Belsarel.IElements {
+	public interface IFormatFactory {
+		IFormat make(string formatXml);
+		IFormat make(FormatType formatType);
+	}
+}

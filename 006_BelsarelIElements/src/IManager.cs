@@ -1,0 +1,5 @@
+namespace Belsarel.IElements {
+	public interface IManager {
+		void initialize();
+	}
+}
