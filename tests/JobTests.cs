@@ -40,7 +40,7 @@ namespace Belsarel.Tests
         [Fact]
         public void ExceptionInGoEndsErrored()
         {
-            var job = new TestJob { work = c => throw new InvalidOperationException("boom") };
+            var job = new TestJob { work = c => { Thread.Sleep(100); throw new InvalidOperationException("boom"); } };
             job.start();
             WaitFor(() => job.getState() == (int)Job.states.errored);
             Thread.Sleep(400);

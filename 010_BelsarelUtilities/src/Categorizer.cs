@@ -24,8 +24,8 @@ namespace Belsarel.Utilities
 
 			// Lists are kept free of duplicates, so retraining the same phrase or keyword does not
 			// add weight.
-			if(!cat.phrases.Contains(phrase))
-				 cat.phrases.Add(phrase);
+			if(!cat.entries.Contains(phrase))
+				 cat.entries.Add(phrase);
 
 
 			foreach(string key in keywords){
@@ -50,7 +50,7 @@ namespace Belsarel.Utilities
 
 				// An exact trained phrase wins at once with infinite score, ahead of keyword
 				// scoring in any category still unvisited.
-				if(c.phrases.Contains(phrase)){
+				if(c.entries.Contains(phrase)){
 					r = c;
 					score = double.PositiveInfinity;
 					return r;
@@ -61,7 +61,7 @@ namespace Belsarel.Utilities
 						c.score++;
 					// A keyword equal to a whole trained phrase adds half a point, and adds it
 					// again each time it is repeated.
-					if(c.phrases.Contains(key))
+					if(c.entries.Contains(key))
 						c.score = c.score + 0.5; //part phrase matched
 					// Only a strictly higher score replaces the leader, so on a tie the category
 					// enumerated first wins. When nothing scores, the result is null.
@@ -86,7 +86,7 @@ namespace Belsarel.Utilities
 			Category c = this.categorize(phrase, keywords, out score);
 
 			if(c != null){
-				result = c.category;
+				result = c.path;
 			}else{
 				// False both when nothing has been trained and when no keyword matched any
 				// category.

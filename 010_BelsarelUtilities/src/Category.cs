@@ -14,6 +14,8 @@ namespace Belsarel.Utilities
 
         public string path;
         public double ratio;
+        public HashSet<string> keywords;
+        public double score;
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public Category(String path)
@@ -21,6 +23,7 @@ namespace Belsarel.Utilities
             subCategories = new Dictionary<string, Category>();
             entries = new HashSet<string>();
             unknownEntries = new HashSet<string>();
+            keywords = new HashSet<string>();
 
             this.path = path;
         }

@@ -158,6 +158,12 @@ namespace Belsarel.Utilities.IO
             m_list = new List<unit>();
         }
 
+        private enum types
+        {
+            file,
+            dir
+        }
+
         private struct unit
         {
             public string label;

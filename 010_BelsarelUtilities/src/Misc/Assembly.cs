@@ -6,10 +6,10 @@ namespace Belsarel.Utilities.Misc
     {
         public static string CallingAssemblyVersion
         {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get
             {
-                // Gives the version of the assembly holding this code, not of its caller.
-                return System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
+                return System.Reflection.Assembly.GetCallingAssembly().GetName().Version.ToString();
             }
         }
 

@@ -1,0 +1,7 @@
+namespace Belsarel.Utilities.SerialNumber
+{
+    public interface ISerialNumber
+    {
+        string Generate();
+    }
+}
