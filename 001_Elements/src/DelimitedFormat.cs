@@ -84,16 +84,16 @@ namespace Elements
 
         public override ReadResult processLine(string line, out List<string> rawCols, out List<string> stdCols)
         {
-            ReadResult errorID = ReadResult.success;
+            ReadResult errorID = ReadResult.OK;
 
             rawCols = null;
             stdCols = null;
 
-            // An empty line is flagged as skipped, but parsing still runs and the result can be
-            // overwritten by the column-count check below.
+            // An empty line is flagged as empty; parsing still runs, but the column-count check
+            // below leaves that result as it is.
             if (line.Length == 0)
             {
-                errorID = ReadResult.skipped;
+                errorID = ReadResult.EMPTY;
             }
             rawCols = parseLine(line);
             // Columns are standardized only when their count equals the element count; otherwise
@@ -106,9 +106,9 @@ namespace Elements
                     stdCols.Add(cdes[cn].standardize(rawCols[cn]));
                 }
             }
-            else
+            else if (errorID != ReadResult.EMPTY)
             {
-                errorID = ReadResult.columnMismatch;
+                errorID = ReadResult.BAD;
             }
             return errorID;
         }

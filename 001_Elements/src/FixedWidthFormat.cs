@@ -27,8 +27,7 @@ namespace Elements
             this.FWEs = new List<FixedWidthElement>();
             this.type = "fixedWidth";
             this.paddingChar = ' ';
-            // Positions default to zero-based; the value is stored and saved, but parseLine passes
-            // Position to Substring without adjusting it.
+            // Positions default to zero-based; with PositionBase.one parseLine counts them from one.
             this.positionBase = PositionBase.zero;
         }
 
@@ -61,7 +60,7 @@ namespace Elements
             foreach (FixedWidthElement fwe in this.FWEs)
             {
                 // Every line must reach Position + Width of each element or Substring throws.
-                val = line.Substring(fwe.Position, fwe.Width);
+                val = line.Substring(fwe.Position - (int)positionBase, fwe.Width);
                 // Left-justified fields are padded on the right, so trailing padding is removed;
                 // for the others, leading padding is removed.
                 if (fwe.Justification == Justification.left)
@@ -78,13 +77,14 @@ namespace Elements
 
         public override ReadResult processLine(string line, out List<string> rawCols, out List<string> stdCols)
         {
-            ReadResult errorID = ReadResult.success;
+            ReadResult errorID = ReadResult.OK;
             rawCols = null;
             stdCols = null;
 
+            // An empty line is not parsed, since it reaches no element's position.
             if (line.Length == 0)
             {
-                errorID = ReadResult.skipped;
+                return ReadResult.EMPTY;
             }
             rawCols = parseLine(line);
             // parseLine returns one value per element, so this count always matches.
@@ -98,7 +98,7 @@ namespace Elements
             }
             else
             {
-                errorID = ReadResult.columnMismatch;
+                errorID = ReadResult.BAD;
             }
             return errorID;
         }

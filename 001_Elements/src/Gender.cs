@@ -42,9 +42,9 @@ namespace Elements
             match = r1.Match(str);
             if (match.Success)
             {
-                // The comparison uses the whole input, not the match, so surrounding text (e.g. "
-                // male") makes the value false and reads as female.
-                this.val = str.ToLower() == "male";
+                // The comparison uses the word the pattern matched, so surrounding white space
+                // (e.g. " male") does not change the sex.
+                this.val = grp(1).ToLower() == "male";
             }
             else
             {
@@ -60,7 +60,7 @@ namespace Elements
             if (match.Success)
             {
                 // Any match other than exactly "m" in either case is taken as female.
-                this.val = str.ToLower() == "m";
+                this.val = grp(1).ToLower() == "m";
             }
             else
             {
@@ -76,7 +76,7 @@ namespace Elements
             if (match.Success)
             {
                 // Same rule: only the exact word "man" gives true.
-                val = str.ToLower() == "man";
+                val = grp(1).ToLower() == "man";
             }
             else
             {
@@ -92,7 +92,7 @@ namespace Elements
             if (match.Success)
             {
                 // Only the exact word "boy" gives true; everything else matched counts as female.
-                val = str.ToLower() == "boy";
+                val = grp(1).ToLower() == "boy";
             }
             else
             {

@@ -36,6 +36,9 @@ namespace Belsarel.IElements {
 		same = 0,
 		SQL = 1,
 		Oracle = 2,
-		MySQL = 3
+		MySQL = 3,
+		minimum = 4,
+		medium = 5,
+		maximum = 6
 	}
 }
