@@ -101,12 +101,12 @@ namespace Belsarel.Controls
         {
             if (ndx >= markersItems.Count)
                 throw (new DataException("Index exceeds number of middle controls."));
-            markersItems[ndx].setItems(items);
+            markersItems[ndx].DataSource = items;
         }
 
         public void setMiddleActiveItem(int ndx, object selectedItem)
         {
-            markersItems[ndx].setSelected(selectedItem);
+            markersItems[ndx].Value = selectedItem;
         }
 
         public void resizeColumns()
@@ -231,8 +231,8 @@ namespace Belsarel.Controls
                 t.BringToFront();
                 // The column index is stored here and reported to OnMiddleItemChanged.
                 t.Tag = i;
-                t.OnItemChanged += t_OnItemChanged;
-                t.OnLostFocus += t_OnLostFocus;
+                t.itemValueChanged += t_OnItemChanged;
+                t.leaveFocus += t_OnLostFocus;
                 markersItems.Add(t);
             }
            
@@ -284,7 +284,7 @@ namespace Belsarel.Controls
 
         private void t_OnLostFocus(AutoCompleteBox sender, EventArgs e)
         {
-            sender.onLostFocus();
+            sender.Reset();
         }
 
         /// <summary>
@@ -298,9 +298,13 @@ namespace Belsarel.Controls
 
         private void resize(object sender, EventArgs e)
         {
+            // Mono's font autoscaling resizes the control inside InitializeComponent, before the
+            // constructor has found the scroll bars; the layout waits for the next resize.
+            if (this.vScrollBar == null)
+                return;
             this.SuspendLayout();
             AutoCompleteBox a = new AutoCompleteBox();
-            int markerControlHeight = a.getMinHeight();
+            int markerControlHeight = a.viewHeight;
             int sp = 1;
             // The space left after the marker row, both margins and the header is split evenly.
             // For a height of 386, a marker height of 30 and a header of 23, this gives (386 - 30
@@ -379,12 +383,12 @@ namespace Belsarel.Controls
             {
                 AutoCompleteBox b = this.markersItems[i];
                 if (this.topGrid.DataSource != null)
-                    b.setWidth(this.topGrid.Columns[i].Width);
+                    b.resize(this.topGrid.Columns[i].Width);
                 else
-                    b.setWidth(this.mainClmDefaultWidth);
+                    b.resize(this.mainClmDefaultWidth);
                 b.Top = topGrid.Bottom + middleMarginH;
                 b.Left = left;
-                left += b.getOutsideWidth();
+                left += b.viewWidth;
             }
         }
 
@@ -396,7 +400,7 @@ namespace Belsarel.Controls
             foreach (AutoCompleteBox m in this.markersItems)
             {
                 m.Left = left;
-                left += m.getOutsideWidth();
+                left += m.viewWidth;
             }
         }
 

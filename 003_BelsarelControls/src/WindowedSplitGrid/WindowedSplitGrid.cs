@@ -228,17 +228,17 @@ namespace Belsarel.Controls.WindowedSplitGrid {
         public void setItem(int columnNdx, WindowedSplitGridItem item) {
             // columnNdx must be below the number of columns; the boxes are rebuilt by
             // RefreshHeaderControls.
-            acBoxes[columnNdx].SetItem(item);
+            acBoxes[columnNdx].Value = item;
             DoScroll();
         }
         public void setItems(IList<WindowedSplitGridItem> items) {
             for (int i = 0; i < items.Count; i++) {
-                acBoxes[i].SetItem(items[i]);
+                acBoxes[i].Value = items[i];
             }
             DoScroll();
         }
         public WindowedSplitGridItem getItem(int columnNdx) {
-            return (WindowedSplitGridItem)acBoxes[columnNdx].GetItem();
+            return (WindowedSplitGridItem)acBoxes[columnNdx].Value;
         }
         public void refreshBottom() {
             DoScroll();
@@ -340,7 +340,7 @@ namespace Belsarel.Controls.WindowedSplitGrid {
         }
 
         void ReloadFileData() {
-            if (_hasHeader && reader.checkWindow(WindowedFileReader.WindowPosition.TOP_WINDOW)) {
+            if (_hasHeader && reader.checkWindow(WindowedFileReader.WindowPosition.BeginningOfFile)) {
                 // At the top of the file the header line is read into the window and then dropped
                 // in ReloadFileData, so one more line is requested to keep the grid full.
                 reader.VisibleLines = (visibleRows + 1); // reader has a fake line at the start for the header
@@ -421,10 +421,10 @@ namespace Belsarel.Controls.WindowedSplitGrid {
                 acBox.TabIndex = i;
                 acBox.BringToFront();
                 acBox.Tag = i;
-                acBox.ItemChanged += new AutoCompleteBox.itemChanged(OnItemChanged);
-                acBox.BoxLostFocus += new AutoCompleteBox.lostFocus(OnLostFocus);
-                acBox.SetItems(Items.ToArray());
-                acBox.SetItem(Items[curSelectedItem]);
+                acBox.itemValueChanged += new AutoCompleteBox.itemChanged(OnItemChanged);
+                acBox.leaveFocus += new AutoCompleteBox.lostFocus(OnLostFocus);
+                acBox.DataSource = Items.ToArray();
+                acBox.Value = Items[curSelectedItem];
                 acBoxes.Add(acBox);
 
                 var headerLabel = new TextBox();
@@ -454,14 +454,14 @@ namespace Belsarel.Controls.WindowedSplitGrid {
                 headerLabel.Left = -top.HorizontalScrollingOffset + HEADER_PADDING + left;
 
                 var acBox = acBoxes[i];
-                acBox.SetBoxWidth(headerLabel.Width);
+                acBox.resize(headerLabel.Width);
                 acBox.Top = headerLabel.Bottom;
                 acBox.Left = headerLabel.Left;
                 // The popup height is set from the distance down to the bottom grid's lower edge,
                 // so a dropdown stays within the control.
-                acBox.POPUP_PADDING_Y = bottom.Bottom - acBox.Bottom;
+                acBox.scrollTimer = bottom.Bottom - acBox.Bottom;
 
-                left += acBox.ActualWidth();
+                left += acBox.viewWidth;
             }
             DrawingControl.ResumeDrawing(panel);
         }
@@ -482,7 +482,7 @@ namespace Belsarel.Controls.WindowedSplitGrid {
         private void ResizeLayout() {
             this.SuspendLayout();
             AutoCompleteBox tempAcBox = new AutoCompleteBox();
-            int acTextBoxHeight = tempAcBox.ActualHeight();
+            int acTextBoxHeight = tempAcBox.viewHeight;
             int topLabelHeight = topLabel.Height;
             int labelPadding = 1;
             // The two grids split the height that is left after two auto-complete rows, the
@@ -521,7 +521,7 @@ namespace Belsarel.Controls.WindowedSplitGrid {
             vScrollBottom.Height = bottom.Height;
 
             foreach (AutoCompleteBox acBox in acBoxes) {
-                acBox.POPUP_PADDING_Y = bottom.Bottom - acBox.Bottom;
+                acBox.scrollTimer = bottom.Bottom - acBox.Bottom;
             }
 
             if (reader != null) {
@@ -557,12 +557,15 @@ namespace Belsarel.Controls.WindowedSplitGrid {
             LoadTopGrid(data);
             DoScroll();
             if (SplitGridSelectedItemChanged != null) {
-                SplitGridSelectedItemChanged((int)box.Tag, (WindowedSplitGridItem)box.GetItem());
+                SplitGridSelectedItemChanged((int)box.Tag, (WindowedSplitGridItem)box.Value);
             }
         }
 
         private void OnResized(object sender, EventArgs e) {
-            ResizeLayout();
+            // Mono's font autoscaling resizes the control inside InitializeComponent, before the
+            // constructor has found the scroll bar; the layout waits for the next resize.
+            if (hScrollBar != null)
+                ResizeLayout();
         }
 
 
@@ -652,7 +655,6 @@ namespace Belsarel.Controls.WindowedSplitGrid {
             if (top.Rows.Count == 0) {
                 return;
             }
-            System.Windows.Forms.DataGridViewCellStyle toColor = new System.Windows.Forms.DataGridViewCellStyle(top.DefaultCellStyle);
             top.Scroll -= OnScrollBottom;
             bottom.Scroll -= OnScrollBottom;
             bottom.Rows.Clear();
@@ -663,15 +665,15 @@ namespace Belsarel.Controls.WindowedSplitGrid {
 
                 DataGridViewRow row = new DataGridViewRow();
                 for (int j = 0; j < top.Columns.Count; j++) {
-                    var fcn = ((WindowedSplitGridItem)acBoxes[j].GetItem()).fcn;
+                    var fcn = ((WindowedSplitGridItem)acBoxes[j].Value).fcn;
                     // The bottom grid is built from the top grid's cell text, so LoadTopGrid must
                     // run first. A conversion function that returns "" for non-empty input marks
-                    // the source cell red. toColor is one shared style object, so its last colour
-                    // is the one that stays on every cell; CheckRowForError then recolours the
-                    // failed cells with their own copies.
+                    // the source cell red. Each cell gets its own style, so its colour stays its
+                    // own.
                     String v = top[j, i].Value.ToString();
                     String s = fcn != null ? fcn(v) : v;
                     var cell = new DataGridViewTextBoxCell();
+                    var toColor = new System.Windows.Forms.DataGridViewCellStyle(top.DefaultCellStyle);
                     if ((s == "") && v != "") {
                         toColor.ForeColor = Color.Red;
                     } else {
@@ -699,8 +701,7 @@ namespace Belsarel.Controls.WindowedSplitGrid {
                     String toColor = top[j, i].Value.ToString();
                     var res = bottom[j, i].Value.ToString();
                     // A failed conversion is an empty result for non-empty input. A new style copy
-                    // per cell keeps the red from leaking into the shared style applied in
-                    // DoScroll.
+                    // per cell keeps the red to that cell.
                     if (res == "" && toColor != "") {
                         System.Windows.Forms.DataGridViewCellStyle style = new System.Windows.Forms.DataGridViewCellStyle(top[j, i].Style);
                         style.ForeColor = Color.Red;
@@ -711,7 +712,7 @@ namespace Belsarel.Controls.WindowedSplitGrid {
         }
 
         private void OnLostFocus(AutoCompleteBox acBox, EventArgs e) {
-            acBox.OnLostFocus();
+            acBox.Reset();
         }
 
         private void handleKeypress(object sender, KeyEventArgs e) {

@@ -1,0 +1,52 @@
+using System;
+using System.Reflection;
+using System.Windows.Forms;
+
+namespace Belsarel.Tests.Controls
+{
+    static class Ui
+    {
+        const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
+
+        public static T Get<T>(object o, string field)
+        {
+            return (T)o.GetType().GetField(field, Any).GetValue(o);
+        }
+
+        public static object Call(object o, string method, params object[] args)
+        {
+            for (Type t = o.GetType(); t != null; t = t.BaseType)
+            {
+                foreach (MethodInfo m in t.GetMethods(Any | BindingFlags.DeclaredOnly))
+                {
+                    if (m.Name == method && m.GetParameters().Length == args.Length)
+                        return m.Invoke(o, args);
+                }
+            }
+            throw new MissingMethodException(o.GetType().Name, method);
+        }
+
+        /// <summary>
+        /// Shows the control on a form of its own, as a host window would.
+        /// </summary>
+        public static Form Host(Control c, int width, int height)
+        {
+            var form = new Form { Width = width + 40, Height = height + 60 };
+            c.SetBounds(0, 0, width, height);
+            form.Controls.Add(c);
+            form.Show();
+            Application.DoEvents();
+            return form;
+        }
+
+        /// <summary>
+        /// Types text into an auto-complete box's text box, then presses the keys.
+        /// </summary>
+        public static void Type(Control autoCompleteBox, string text, params Keys[] keys)
+        {
+            TextBox input = Get<TextBox>(autoCompleteBox, "input");
+            if (text != null) input.Text = text;
+            foreach (Keys k in keys) Call(input, "OnKeyDown", new KeyEventArgs(k));
+        }
+    }
+}
