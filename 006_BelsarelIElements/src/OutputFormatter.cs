@@ -23,7 +23,12 @@ namespace Belsarel.IElements {
 				} else {
 					first = true;
 				}
-				line.Append(col);
+				// Each column is wrapped in the text qualifier, unless there is none.
+				if (textQualifier == TokenFactory.EMPTY_CHAR) {
+					line.Append(col);
+				} else {
+					line.Append(qualifier).Append(col).Append(qualifier);
+				}
 				iCol++;
 			}
 			return line.ToString();

@@ -13,6 +13,8 @@ using Belsarel.Utilities;
 using Belsarel.Utilities.IO;
 using Belsarel.HybridDictionary.ESENTBased;
 using Belsarel.Utilities.Misc;
+using Settings = Belsarel.Fathom.Settings;
+using Module = Belsarel.Analytical_2.Module;
 
 namespace Belsarel.Modules
 {
@@ -178,7 +180,7 @@ namespace Belsarel.Modules
                 {
                     output(string.Format("The De-duping column number ({0}) is greater than the number of columns in the file ({1}).", dedupingColumnNumber + 1, fmt.NumElements));
                     output("");
-                    comm.returnCode = JobComm.returnCodes.couldNotRun;
+                    comm.returnCode = JobComm.returnCodes.error;
                     return false;
                 }
             }
@@ -263,7 +265,7 @@ namespace Belsarel.Modules
 
                     switch (res)
                     {
-                        case ReadResult.good:
+                        case ReadResult.OK:
                             dup = isDuplicate(rawCols, rowData);
                             if (!dup)
                             {
@@ -288,7 +290,7 @@ namespace Belsarel.Modules
                             }
                             break;
 
-                        case ReadResult.bad:
+                        case ReadResult.BAD:
                             fileSummary.badRecordCount += 1;
                             nBadRows += 1;
                             if (fileSummary.badRecordsExamples.Count < maxNumExamples)
@@ -297,7 +299,7 @@ namespace Belsarel.Modules
                             }
                             break;
 
-                        case ReadResult.empty:
+                        case ReadResult.EMPTY:
                             fileSummary.emptyRecordCount += 1;
                             nEmptyRows += 1;
                             if (fileSummary.emptyRecordsExamples.Count < maxNumExamples)
@@ -312,7 +314,7 @@ namespace Belsarel.Modules
 
                     // The memory check runs only every 10,000 rows read and at most once per run;
                     // after the switch the de-dupe set keeps its contents but lives on disk.
-                    if (!switchedToDisk && nRead % 10000 == 0 && GC.GetTotalMemory(false) > Settings.Default.maxMemory)
+                    if (!switchedToDisk && nRead % 10000 == 0 && GC.GetTotalMemory(false) > long.Parse(Settings.Default.maxMemory))
                     {
                         dedupeSet.switchToDisk();
                         switchedToDisk = true;
@@ -361,7 +363,7 @@ namespace Belsarel.Modules
                 row["Field"] = columnNames[i];
                 row["Type"] = cds.Name;
                 row["Empty"] = string.Format("{0:#,0}", cds.getCount(CDEState.empty));
-                row["Invalid"] = string.Format("{0:#,0}", cds.getCount(CDEState.bad));
+                row["Invalid"] = string.Format("{0:#,0}", cds.getCount(CDEState.invalid));
                 row["Sum"] = cds.SumString;
                 row["Min"] = cds.MinString;
                 row["Max"] = cds.MaxString;
@@ -440,7 +442,7 @@ namespace Belsarel.Modules
                     xw.WriteAttributeString("label", fmt.getElement(j).Label);
                     xw.WriteAttributeString("ok", cds.getCount(CDEState.ok).ToString());
                     xw.WriteAttributeString("empty", cds.getCount(CDEState.empty).ToString());
-                    xw.WriteAttributeString("invalid", cds.getCount(CDEState.bad).ToString());
+                    xw.WriteAttributeString("invalid", cds.getCount(CDEState.invalid).ToString());
                     if (cds.IsNumeric)
                     {
                         xw.WriteAttributeString("isNumeric", "yes");
@@ -460,9 +462,8 @@ namespace Belsarel.Modules
                 xw.WriteEndElement(); // </statistics>
 
                 xw.WriteStartElement("output"); // <output>
-                // The captured module output is written raw, without XML escaping, inside the
-                // output element.
-                xw.WriteRaw(localCopyOfOutput.ToString());
+                // The captured module output is written as text, so the writer escapes it.
+                xw.WriteString(localCopyOfOutput.ToString());
                 xw.WriteEndElement(); // </output>
 
                 xw.WriteEndElement(); // </module>
@@ -495,9 +496,8 @@ namespace Belsarel.Modules
                 }
                 else if (dedupingOption == DedupeOption.record)
                 {
-                    // Whole-record matching keys on the string hash of the raw line, so two
-                    // different lines with the same hash code are also counted as duplicates.
-                    prefix = line.GetHashCode().ToString();
+                    // Whole-record matching keys on the raw line itself.
+                    prefix = line;
                 }
 
                 if (dedupeSet.Contains(prefix))

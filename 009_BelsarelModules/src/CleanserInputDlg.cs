@@ -4,10 +4,10 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using System.Windows.Forms;
-using Cleanser;
 using Belsarel.Analytical_2;
 using Belsarel.IElements;
-using Settings = Belsarel.Modules.Properties.Settings;
+using Settings = Belsarel.Fathom.Settings;
+using DedupeOption = Belsarel.Modules.Cleanser.DedupeOption;
 
 #endregion
 
@@ -334,8 +334,9 @@ namespace Belsarel.Modules
             outputTextQualifierNI = (Token) qualifierNI.SelectedItem;
             allFilesInDir = checkBox_allFilesInDir.Checked;
             dedupingOption = (DedupeOption)dedupeOption.SelectedItem;
-            // The control's minimum is 1, so the column number is 1-based and never zero.
-            dedupeColNo = (int)numeric_deDupeColNo.Value;
+            // The control shows the column 1-based (its minimum is 1); the Cleanser takes it
+            // zero-based.
+            dedupeColNo = (int)numeric_deDupeColNo.Value - 1;
 
             settings.cleanser_outputFilename = outputPath;
             settings.cleanser_outputFieldDelimiter = ((Token) this.delimNI.SelectedItem).xml;

@@ -13,6 +13,8 @@ using Belsarel.Jobs;
 using Belsarel.Utilities;
 using Belsarel.Utilities.IO;
 using Belsarel.Utilities.Misc;
+using Settings = Belsarel.Fathom.Settings;
+using Module = Belsarel.Analytical_2.Module;
 
 namespace Belsarel.Modules
 {
@@ -151,7 +153,7 @@ namespace Belsarel.Modules
             if (!fdc.checkWithMsg(out fdcMsg))
             {
                 comm.output(fdcMsg);
-                comm.returnCode = JobComm.returnCodes.ERROR;
+                comm.returnCode = JobComm.returnCodes.error;
                 return;
             }
 
@@ -219,7 +221,7 @@ namespace Belsarel.Modules
             if (!result)
             {
                 comm.output("ERROR: Unable to parse file using chosen delimiter and qualifier.\n");
-                comm.returnCode = JobComm.returnCodes.ERROR;
+                comm.returnCode = JobComm.returnCodes.error;
             }
             else { comm.output("Passed.\n"); }
             return result;
@@ -361,7 +363,7 @@ namespace Belsarel.Modules
                         ReadResult result = mFormat.processLine(record, out vals, out attrs);
                         // Field statistics are updated only for lines that parsed successfully.
                         // Error and empty lines never reach the per-field counts.
-                        if (result == ReadResult.SUCCESS)
+                        if (result == ReadResult.OK)
                         { mFormat.updateStats(mFieldSummariesList); }
                         recordCount++;
                         dataRecordCount++;
@@ -369,7 +371,7 @@ namespace Belsarel.Modules
                         rowsRead++;
 
                         // Add record to valid count/examples if required...
-                        if (result == ReadResult.SUCCESS)
+                        if (result == ReadResult.OK)
                         {
                             fi.goodRecordCount++;
                             if (fi.goodRecordsExamples.Count < mExampleValueCount)
@@ -390,7 +392,7 @@ namespace Belsarel.Modules
                                 // The element state is read after processLine and reflects this
                                 // line's value for field i. That is why the check must stay inside
                                 // the same iteration.
-                                if ((mFormat.getElement(i)).State == CDEState.ERROR)
+                                if ((mFormat.getElement(i)).State == CDEState.invalid)
                                 {
                                     // Add this invalid value as an example...
                                     if ((!mInvalidValueExampleList[i].Contains(report)) &&
@@ -422,7 +424,7 @@ namespace Belsarel.Modules
                                 else { mDuplicateRecordPairs.Add(hash.ToString(), buildExampleStr(recordCount, file.Name)); }
                             }
                         }
-                        else if (result == ReadResult.ERROR)
+                        else if (result == ReadResult.BAD)
                         {
                             fi.badRecordCount++;
                             if (fi.badRecordsExamples.Count < mExampleValueCount)
@@ -465,7 +467,7 @@ namespace Belsarel.Modules
                         if (dataRecordCount == mMaxFieldWidth) { break; }
 
                         // If memory is running low, switch to disk-based hybrids.
-                        if (!mSwitchedToDisk && rowsRead % 10000 == 0 && (System.GC.GetTotalMemory(false) > Settings.Default.maxMemory))
+                        if (!mSwitchedToDisk && rowsRead % 10000 == 0 && (System.GC.GetTotalMemory(false) > long.Parse(Settings.Default.maxMemory)))
                         {
                             mDistinctValues.switchToDisk();
                             mDuplicateRecordPairs.switchToDisk();
@@ -527,8 +529,8 @@ namespace Belsarel.Modules
                 // counts stay at their initial zero.
                 dr["Distinct"] = string.Format("{0:#,0}", mFieldDistinctCountList[i]);
                 dr["Duplicate"] = string.Format("{0:#,0}", mFieldDuplicateCountList[i]);
-                dr["Empty"] = string.Format("{0:#,0}", f.getCount(CDEState.EMPTY));
-                dr["Invalid"] = string.Format("{0:#,0}", f.getCount(CDEState.ERROR));
+                dr["Empty"] = string.Format("{0:#,0}", f.getCount(CDEState.empty));
+                dr["Invalid"] = string.Format("{0:#,0}", f.getCount(CDEState.invalid));
                 dr["Sum"] = f.SumString;
                 dr["Min"] = f.MinString;
                 dr["Max"] = f.MaxString;
@@ -553,6 +555,7 @@ namespace Belsarel.Modules
 
             // Report the files
             comm.output("FILES:");
+            comm.output(Common.reportFileSummaries(fileSummaries, mExampleDisplayCount));
             comm.output("\n");
 
             // Report the fields and their statistics
@@ -591,9 +594,9 @@ namespace Belsarel.Modules
                     mFieldNames[i],
                     distinct,
                     duplicate,
-                    mFieldSummariesList[i].getCount(CDEState.SET),
-                    mFieldSummariesList[i].getCount(CDEState.EMPTY),
-                    mFieldSummariesList[i].getCount(CDEState.ERROR),
+                    mFieldSummariesList[i].getCount(CDEState.ok),
+                    mFieldSummariesList[i].getCount(CDEState.empty),
+                    mFieldSummariesList[i].getCount(CDEState.invalid),
                     exampleList));
             }
 
@@ -634,7 +637,7 @@ namespace Belsarel.Modules
 
             for (int i = 0; i < mFieldNames.Count; i++)
             {
-                int invalidCount = mFieldSummariesList[i].getCount(CDEState.ERROR);
+                int invalidCount = mFieldSummariesList[i].getCount(CDEState.invalid);
                 if (invalidCount > 0)
                 {
                     string invalidExampleList;

@@ -40,6 +40,28 @@ namespace Belsarel.Tests.Controls
         }
 
         /// <summary>
+        /// Runs the action while a timer closes any message box it opens; gives the boxes' texts.
+        /// </summary>
+        public static System.Collections.Generic.List<string> DismissingMessageBoxes(Action action)
+        {
+            var texts = new System.Collections.Generic.List<string>();
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form f in new System.Collections.ArrayList(Application.OpenForms))
+                {
+                    if (!f.GetType().Name.Contains("MessageBox")) continue;
+                    foreach (Control c in f.Controls) if (c.Text.Length > 0 && !(c is Button)) texts.Add(c.Text);
+                    texts.Add(f.Text);
+                    f.Close();
+                }
+            };
+            timer.Start();
+            try { action(); } finally { timer.Dispose(); }
+            return texts;
+        }
+
+        /// <summary>
         /// Types text into an auto-complete box's text box, then presses the keys.
         /// </summary>
         public static void Type(Control autoCompleteBox, string text, params Keys[] keys)
