@@ -175,12 +175,13 @@ namespace Belsarel.Fathom
         private void showProgress()
         {
             progressBar.Value = (int)Math.Max(0, Math.Min(100, module.getProgress()));
-            outputBox.AppendText(module.getOutput().Replace("\r\n", "\n").Replace("\n", Environment.NewLine));
+            // The state is read before the output, so once the job has ended this read drains all
+            // that its worker wrote.
             var state = (Job.states)module.getState();
+            outputBox.AppendText(module.getOutput().Replace("\r\n", "\n").Replace("\n", Environment.NewLine));
             if (state == Job.states.done || state == Job.states.errored || state == Job.states.cancelled)
             {
                 timer.Stop();
-                outputBox.AppendText(module.getOutput().Replace("\r\n", "\n").Replace("\n", Environment.NewLine));
                 module.mapOutputs();
                 statsGrid.DataSource = module.getOutput("inputStatsTable");
                 if (state == Job.states.done)
