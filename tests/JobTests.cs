@@ -77,5 +77,28 @@ namespace Belsarel.Tests
             Assert.False(job.Comm.pauseRequested);
             WaitFor(() => passed);
         }
+
+        [Fact]
+        public void PausedJobCancelsAndOneEndingWhilePausedStaysDone()
+        {
+            TestJob job = null;
+            job = new TestJob { work = c => { while (!c.cancelRequested) { c.progress++; job.Pause(); Thread.Sleep(10); } } };
+            job.start();
+            WaitFor(() => job.getProgress() > 0);
+            job.pause();
+            Thread.Sleep(300);
+            job.cancel();
+            Assert.True(job.Comm.cancelRequested);
+            WaitFor(() => job.getState() == (int)Job.states.cancelled);
+
+            var release = new ManualResetEventSlim();
+            var last = new TestJob { work = c => release.Wait(5000) };
+            last.start();
+            last.pause();
+            release.Set();
+            WaitFor(() => last.getState() == (int)Job.states.done);
+            last.resume();
+            Assert.Equal((int)Job.states.done, last.getState());
+        }
     }
 }

@@ -73,6 +73,11 @@ namespace Belsarel.Jobs
 			// take effect.
 			this.stateMachine.addEntry(Job.states.running, Job.inputs.pause, new FSM.actionFcn(this.onPause), Job.states.paused);
 			this.stateMachine.addEntry(Job.states.paused, Job.inputs.resume, new FSM.actionFcn(this.onResume), Job.states.running);
+			// A cancel while paused ends workerPause()'s wait; a worker that ends while paused ends
+			// the job as it does from running.
+			this.stateMachine.addEntry(Job.states.paused, Job.inputs.cancel, new FSM.actionFcn(this.onCancel), Job.states.cancelPending);
+			this.stateMachine.addEntry(Job.states.paused, Job.inputs.done, new FSM.actionFcn(this.onFinished), Job.states.done);
+			this.stateMachine.addEntry(Job.states.paused, Job.inputs.errorOccured, new FSM.actionFcn(this.onFinished), Job.states.errored);
 			this.stateMachine.setInitialState(Job.states.idle);
 		}
 
