@@ -202,6 +202,7 @@ namespace Belsarel.Licensing
             this.Text = "Activation";
             this.Load += new System.EventHandler(this.ActivationForm_Load);
             this.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.ActivationForm_KeyPress);
+            this.KeyPreview = true;
             this.ResumeLayout(false);
             this.PerformLayout();
         }

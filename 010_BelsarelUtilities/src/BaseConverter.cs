@@ -66,7 +66,7 @@ namespace Belsarel.Utilities
 
             char[] characters = sb.ToString().ToCharArray();
 
-            return new string(characters.Reverse().ToArray());
+            return number == 0 ? "0" : new string(characters.Reverse().ToArray());
         }
     }
 }

@@ -28,11 +28,14 @@ namespace Belsarel.Utilities
         {
             bool valid = true;
             RegistryKey key = Registry.CurrentUser.OpenSubKey(m_registryLocation, true);
-            // First run on this account: record start and last-run time so the period counts from
-            // now.
             if (key == null)//then create it
             {
                 key = Registry.CurrentUser.CreateSubKey(m_registryLocation);
+            }
+            // First run of this version on this account: record start and last-run time so the
+            // period counts from now.
+            if (BinaryRegistry.getVal(key, m_versionID) == null)
+            {
                 TimebombRegistryEntry newEntry = new TimebombRegistryEntry();                
                 newEntry.firstRun = DateTime.UtcNow;
                 newEntry.lastRun = newEntry.firstRun;

@@ -20,22 +20,24 @@ namespace Belsarel.Tests.Licensing
         }
 
         [Fact]
-        public void TrialWithoutInstallDateExpiresAndCancelledActivationGivesNoCode()
+        public void TrialWithoutInstallDateExpiresAndEscapeInTheDialogGivesNoCode()
         {
-            bool dialogShown = false;
+            bool escaped = false;
             var timer = new Timer { Interval = 100 };
             timer.Tick += (s, e) =>
             {
                 var dlg = Application.OpenForms.OfType<ActivationForm>().FirstOrDefault();
                 if (dlg == null) return;
                 timer.Stop();
-                dialogShown = true;
-                Ui.Get<Button>(dlg, "button_Cancel").PerformClick();
+                TextBox box = Ui.Get<TextBox>(dlg, "tb_activationCode");
+                Ui.Call(box, "WndProc", Message.Create(box.Handle, 0x102, (IntPtr)27, IntPtr.Zero));
+                escaped = dlg.DialogResult == DialogResult.Cancel;
+                if (!escaped) Ui.Get<Button>(dlg, "button_Cancel").PerformClick();
             };
             timer.Start();
             Assert.Equal(TrialPeriodResult.TRIAL_PERIOD_EXPIRED, Trial().check("TrialPeriod", "", out string code));
             timer.Dispose();
-            Assert.True(dialogShown);
+            Assert.True(escaped);
             Assert.Null(code);
         }
 
@@ -77,20 +79,14 @@ namespace Belsarel.Tests.Licensing
         }
 
         [Fact]
-        public void EscapeAndCancelCloseWithCancelAndExpiredTextWhenAsked()
+        public void CancelClosesWithCancelAndExpiredTextWhenAsked()
         {
             var form = new ActivationForm("Fathom Test", "2.1", Code, true);
             form.Show();
             Application.DoEvents();
             Assert.Contains("expired", Ui.Get<Label>(form, "msg_activation").Text);
             Assert.NotNull(form.Icon);
-            Ui.Call(form, "OnKeyPress", new KeyPressEventArgs((char)27));
-            Assert.Equal(DialogResult.Cancel, form.DialogResult);
             Assert.Null(form.ActivationCode);
-
-            form = new ActivationForm("Fathom Test", "2.1", Code, false);
-            form.Show();
-            Application.DoEvents();
             Ui.Get<Button>(form, "button_Cancel").PerformClick();
             Assert.Equal(DialogResult.Cancel, form.DialogResult);
             Assert.False(form.Visible);

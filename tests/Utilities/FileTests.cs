@@ -73,7 +73,7 @@ namespace Belsarel.Tests.Utilities
             Assert.False(bad.checkWithMsg(out msg));
             Assert.Contains("Could not find input file \"missing.txt\"", msg);
             Assert.Contains("Please specify the output file.", msg);
-            Assert.Contains("Could not find folder", msg);
+            Assert.Contains("Could not find folder \"" + Path.Combine(dir, "nodir", "x") + "\"", msg);
 
             var unreadable = new FileDirChecker();
             File.WriteAllText(Path.Combine(dir, "l.txt"), "x");

@@ -43,6 +43,7 @@ namespace Belsarel.Tests.Utilities
         {
             var b = new BaseConverter();
             Assert.Equal("ZZ", b.ToBase36(1295));
+            Assert.Equal("0", b.ToBase36(0));
             Assert.Equal(123456789UL, b.FromBase36(b.ToBase36(123456789)));
             Assert.Throws<ArgumentOutOfRangeException>(() => b.FromBase36("a"));
         }

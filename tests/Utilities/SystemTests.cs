@@ -26,6 +26,7 @@ namespace Belsarel.Tests.Utilities
                 Thread.Sleep(1000);
                 Assert.False(bomb.check());
                 Assert.False(bomb.check());
+                Assert.True(new Timebomb(TimeSpan.FromDays(30), app, "2.0").check());
 
                 // A last run in the future means the clock was set back.
                 var back = new Timebomb(TimeSpan.FromDays(30), app2, "2.0");

@@ -42,7 +42,7 @@ namespace Belsarel.Utilities.IO
                     case types.dir:
                         if (!Directory.Exists(u.checkingString))
                         {
-                            res = string.Format("Could not find {0} \"{1}\".\n", u.label, Path.GetDirectoryName(u.checkingString));
+                            res = string.Format("Could not find {0} \"{1}\".\n", u.label, u.checkingString);
                         }
                         break;
                 }
