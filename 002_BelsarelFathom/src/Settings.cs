@@ -15,6 +15,24 @@ namespace Belsarel.Fathom
         private static Settings defaultInstance = ((Settings)(global::System.Configuration.ApplicationSettingsBase.Synchronized(new Settings())));
 
         /// <summary>
+        /// Mono's provider saves each user setting that this process did not assign as empty, so
+        /// every user-scoped setting is given its own value before a save.
+        /// </summary>
+        public Settings()
+        {
+            SettingsSaving += (sender, e) =>
+            {
+                foreach (global::System.Configuration.SettingsProperty property in Properties)
+                {
+                    if (property.Attributes[typeof(global::System.Configuration.UserScopedSettingAttribute)] != null)
+                    {
+                        this[property.Name] = this[property.Name];
+                    }
+                }
+            };
+        }
+
+        /// <summary>
         /// Always returns the same instance, so a value set in one form is seen everywhere.
         /// User-scoped changes stay in memory until Save is called on this instance.
         /// </summary>

@@ -276,7 +276,7 @@ namespace Belsarel.Modules
             this.delimNI.Items.AddRange(TokenFactory.getFieldDelimiters());
             this.qualifierNI.Items.AddRange(TokenFactory.getTextQualifiers());
             // Index 0 is a fallback; the saved token chosen below replaces it when it matches an
-            // item, otherwise the selection stays as is.
+            // item, otherwise index 0 is kept (Mono clears the selection, so it is set again).
             delimNI.SelectedIndex = 0;
             qualifierNI.SelectedIndex = 0;
             outputPath = settings.cleanser_outputFilename;
@@ -287,6 +287,8 @@ namespace Belsarel.Modules
             // xml text against the one in the list.
             delimNI.SelectedItem = TokenFactory.fromXml(settings.cleanser_outputFieldDelimiter);
             qualifierNI.SelectedItem = TokenFactory.fromXml(settings.cleanser_outputTextQualifier);
+            if (delimNI.SelectedIndex < 0) delimNI.SelectedIndex = 0;
+            if (qualifierNI.SelectedIndex < 0) qualifierNI.SelectedIndex = 0;
 
             // The three dedupe options must be added before SelectedIndex is set, because that
             // triggers the change handler, which casts SelectedItem.

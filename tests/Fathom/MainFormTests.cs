@@ -91,6 +91,10 @@ namespace Belsarel.Tests.Fathom
         [Fact]
         public void RunsTheModulesFromTheWindow()
         {
+            // As a new user: no saved settings (user.config under the company's folder).
+            string saved = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Application.CompanyName);
+            foreach (string config in Directory.Exists(saved) ? Directory.GetFiles(saved, "user.config", SearchOption.AllDirectories) : new string[0]) File.Delete(config);
+            Settings.Default.Reload();
             using (MainForm form = Open())
             {
                 Ui.Get<ComboBox>(form, "moduleBox").SelectedIndex = 0;
@@ -106,20 +110,25 @@ namespace Belsarel.Tests.Fathom
                 Assert.Equal("Visit Date", stats.Rows[0]["Field"]);
                 Assert.Equal(0, Settings.Default.lastModule);
 
+                // The Cleanser through its dialog, with the delimiter and qualifier as saved.
                 Ui.Get<ComboBox>(form, "moduleBox").SelectedIndex = 1;
                 string output = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
-                var cleanser = new Cleanser();
-                foreach (var p in new Dictionary<string, object> { { "outputFile", output }, { "outputFieldDelimiter", "tab" }, { "outputTextQualifier", "none" }, { "allFilesInDir", false }, { "dedupingOption", "record" }, { "dedupingColumnNumber", 0 } })
-                    cleanser.setInput(p.Key, p.Value);
-                form.startModule(cleanser);
+                Settings.Default.cleanser_outputFilename = output;
+                var timer = new Timer { Interval = 100 };
+                timer.Tick += (s, e) => { foreach (var dlg in Application.OpenForms.OfType<CleanserInputDlg>().ToList()) { timer.Stop(); Ui.Get<Button>(dlg, "bOK").PerformClick(); } };
+                timer.Start();
+                Ui.Call(form, "runModule");
+                timer.Dispose();
                 WaitForModule(form);
                 Assert.Contains("PERFORMANCE:", Ui.Get<TextBox>(form, "outputBox").Text);
                 Assert.Equal(6, ((DataTable)Ui.Get<DataGridView>(form, "statsGrid").DataSource).Rows.Count);
                 string[] lines = File.ReadAllLines(output);
-                Assert.Equal("Visit Date\tGender\tZIP\tPhysician NPI\tAmount\tTime", lines[0]);
-                Assert.Equal("2001-03-05\tM\t10001\t1234567893\t125.5\t13:45:00", lines[1]);
+                Assert.Equal("Visit Date,Gender,ZIP,Physician NPI,Amount,Time", lines[0]);
+                Assert.Equal("2001-03-05,M,10001,1234567893,125.5,13:45:00", lines[1]);
                 Assert.Equal(9, lines.Length);
+                Settings.Default.Reload(); // as the next start reads them
                 Assert.Equal(1, Settings.Default.lastModule);
+                Assert.Equal("TrialPeriod", Settings.Default.activationCode);
             }
         }
 
