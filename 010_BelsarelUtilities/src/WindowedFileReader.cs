@@ -38,7 +38,7 @@ namespace Belsarel.Utilities
             {
                 int linesAfterFirstVisible = (_lines.Count - VisibleLines - firstVisibleLineNdx);
 
-                if (linesAfterFirstVisible == 0)
+                if (linesAfterFirstVisible == 0 && checkWindow(WindowPosition.EndOfFile))
                 {
                     // end of the file
                     return (100);
@@ -119,6 +119,9 @@ namespace Belsarel.Utilities
             using (var reader = new StreamReader(this.filename))
             {
                 reader.BaseStream.Seek(startReadPos, SeekOrigin.Begin);
+                // Positions are UTF-8 byte offsets, so the window starts on a whole character.
+                while (startReadPos > 0 && (reader.BaseStream.ReadByte() & 0xC0) == 0x80) startReadPos++;
+                reader.BaseStream.Seek(startReadPos, SeekOrigin.Begin);
 
                 int charCount = 0;
                 Int64 readPos = startReadPos;
@@ -143,7 +146,8 @@ namespace Belsarel.Utilities
                     {
                         buf[charCount++] = (char)0;
 
-                        if (!finished)
+                        // The file's last line end is followed by no line.
+                        if (!finished && !(ch == END_OF_FILE_POS && charCount == 1 && lines.Count > 0))
                         {
 
                             if (line_pos <= pos)
@@ -157,7 +161,7 @@ namespace Belsarel.Utilities
                             line_pos = END_OF_FILE_POS;
                         }
 
-                        if ((ushort)reader.Peek() == 10)
+                        if (ch == 13 && (ushort)reader.Peek() == 10)
                         {
                             // take out \n of \r\n
                             reader.Read();
@@ -179,7 +183,7 @@ namespace Belsarel.Utilities
                         buf[charCount++] = (char)ch;
                     }
 
-                    readPos++;
+                    readPos += ch < 0x80 ? 1 : (ch < 0x800 || char.IsSurrogate((char)ch) ? 2 : 3);
                 }
 
                 if (startReadPos != 0)
@@ -300,11 +304,11 @@ namespace Belsarel.Utilities
                 return;
             }
 
-            firstVisibleLineNdx = Math.Max(firstVisibleLineNdx - (VisibleLines - 1), 0);
-
+            // The window is read around the first visible line, then the page goes up within it.
             Int64 pos = _lines[firstVisibleLineNdx].pos;
 
             _lines = _readWindow(pos);
+            firstVisibleLineNdx = Math.Max(firstVisibleLineNdx - (VisibleLines - 1), 0);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void setPos(Int64 pos)

@@ -161,6 +161,31 @@ namespace Belsarel.Tests.Controls
                 Assert.Equal(new[] { "Col 0", "Col 1", "Col 2" }, headers.Select(h => h.Text));
             }
         }
+
+        [Fact]
+        public void ScrolledToTheEndShowsTheLastLineFullyAndCorruptRowsInColour()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
+            File.WriteAllLines(path, new[] { "a,b,c,d" }.Concat(Enumerable.Range(1, 3000).Select(i => i.ToString("D5") + (i == 2998 ? ",bad" : ",x,y,z"))));
+            var grid = new WindowedSplitGrid();
+            using (Ui.Host(grid, 600, 500))
+            {
+                grid.config(path, line => FileParser.parseLine(line, ',', FileParser.EMPTY_CHAR), true, 4,
+                    new List<WindowedSplitGridItem> { raw }, 0, 1000000);
+                var top = Ui.Get<DataGridView>(grid, "top");
+                Assert.Equal("00001", top[0, 0].Value);
+                Assert.Equal(top.Rows.Count, top.DisplayedRowCount(false));
+                var bar = Ui.Get<VScrollBar>(grid, "vScrollTop");
+                Ui.Call(grid, "OnScroll", bar, new ScrollEventArgs(ScrollEventType.ThumbTrack, 100));
+                Ui.Call(grid, "OnScroll", bar, new ScrollEventArgs(ScrollEventType.EndScroll, 100));
+                Assert.Equal(top.Rows.Count, top.DisplayedRowCount(false));
+                Assert.Equal("03000", top[0, top.Rows.Count - 1].Value);
+                DataGridViewRow corrupt = top.Rows[top.Rows.Count - 3];
+                Assert.Equal("Corrupt row (wrong number of columns)", corrupt.Cells[0].Value);
+                Assert.Equal(Color.LightBlue, corrupt.Cells[1].InheritedStyle.BackColor);
+                Assert.True(corrupt.Cells[1].InheritedStyle.Font.Italic);
+            }
+        }
     }
 
     public class WindowedTextBoxTests

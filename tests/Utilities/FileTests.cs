@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using Belsarel.Utilities;
 using Belsarel.Utilities.IO;
 using Xunit;
@@ -137,8 +138,30 @@ namespace Belsarel.Tests.Utilities
             for (int i = 0; i < 41; i++) r.lineDown();
             Assert.True(r.checkWindow(WindowedFileReader.WindowPosition.EndOfFile));
             v = Visible(r);
-            Assert.Equal("line199", v[v.Count - 2].text);
+            Assert.Equal("line199", v.Last().text);
             Assert.Equal(100, r.FileFraction);
+        }
+
+        [Fact]
+        public void StepsAndPagesLineByLineAcrossWindowsOfAUtf8File()
+        {
+            var lines = Enumerable.Range(0, 5000).Select(i => i == 1234 ? "" : "é" + i + new string('ü', i % 5)).ToList();
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
+            File.WriteAllText(path, string.Join("\n", lines) + "\n");
+            var r = new WindowedFileReader(path, 10, 3000);
+            for (int i = 0, pos = 0; i < 4990; pos += Encoding.UTF8.GetByteCount(lines[i++]) + 1, r.lineDown())
+            {
+                Assert.Equal(lines[i], Visible(r)[0].text);
+                Assert.Equal(pos, Visible(r)[0].pos);
+                Assert.True(r.FileFraction < 100, "line " + i);
+            }
+            Assert.Equal(lines.Skip(4990), Visible(r).Select(l => l.text));
+            Assert.Equal(100, r.FileFraction);
+            for (int i = 4990 - 9; i >= 0; i -= 9)
+            {
+                r.pageUp();
+                Assert.Equal(lines[i], Visible(r)[0].text);
+            }
         }
     }
 }

@@ -109,9 +109,10 @@ namespace Belsarel.Controls.WindowedSplitGrid {
             get {
                 int rowHeight = top.RowTemplate.Height;
                 double numRows = ((double)top.ClientSize.Height) / ((double)rowHeight);
-                int roundedUp = (int)Math.Ceiling(numRows);
+                // Only rows that fit whole are counted, so the last line read is fully in view.
+                int roundedDown = (int)Math.Floor(numRows);
 
-                return roundedUp;
+                return roundedDown;
             }
         }
 
@@ -340,7 +341,7 @@ namespace Belsarel.Controls.WindowedSplitGrid {
         }
 
         void ReloadFileData() {
-            if (_hasHeader && reader.checkWindow(WindowedFileReader.WindowPosition.BeginningOfFile)) {
+            if (_hasHeader && reader.checkWindow(WindowedFileReader.WindowPosition.BeginningOfFile) && reader.firstVisibleLineNdx == 0) {
                 // At the top of the file the header line is read into the window and then dropped
                 // in ReloadFileData, so one more line is requested to keep the grid full.
                 reader.VisibleLines = (visibleRows + 1); // reader has a fake line at the start for the header
@@ -673,7 +674,8 @@ namespace Belsarel.Controls.WindowedSplitGrid {
                     String v = top[j, i].Value.ToString();
                     String s = fcn != null ? fcn(v) : v;
                     var cell = new DataGridViewTextBoxCell();
-                    var toColor = new System.Windows.Forms.DataGridViewCellStyle(top.DefaultCellStyle);
+                    // Only the fore colour is set, so a corrupt row's own style still shows.
+                    var toColor = new System.Windows.Forms.DataGridViewCellStyle();
                     if ((s == "") && v != "") {
                         toColor.ForeColor = Color.Red;
                     } else {
