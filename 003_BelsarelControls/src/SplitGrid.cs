@@ -82,7 +82,9 @@ namespace Belsarel.Controls
 
         private void setGridStyle(bool highlight)
         {
-            DataGridViewCellStyle style = new DataGridViewCellStyle();
+            // The style starts from the grid's own, since Mono paints no values from a style that
+            // lacks a font and colours.
+            DataGridViewCellStyle style = new DataGridViewCellStyle(this.topGrid.DefaultCellStyle);
             if (highlight)
             {
                 style.SelectionBackColor = Color.FromArgb(255, 230, 200);
@@ -357,6 +359,25 @@ namespace Belsarel.Controls
                 this.bottomGrid.FirstDisplayedScrollingRowIndex = this.topGrid.FirstDisplayedScrollingRowIndex;
             else if (e.ScrollOrientation == ScrollOrientation.HorizontalScroll)
                 this.topGrid.HorizontalScrollingOffset = this.bottomGrid.HorizontalScrollingOffset;
+            // Mono reports a vertical scroll as horizontal and its FirstDisplayedScrollingRowIndex
+            // does not scroll, so the row at the top grid's upper edge is also shown first below.
+            int first = this.topGrid.HitTest(2, this.topGrid.ColumnHeadersHeight + 2).RowIndex;
+            if (first >= 0 && first < this.bottomGrid.Rows.Count && first != this.bottomGrid.HitTest(2, 2).RowIndex)
+                showRowFirst(this.bottomGrid, first);
+        }
+
+        /// <summary>
+        /// Scrolls the grid so that the row is its first shown row, by making the last row and
+        /// then the row current; the grid's selection is kept.
+        /// </summary>
+        private static void showRowFirst(DataGridView grid, int row)
+        {
+            int selected = grid.SelectedRows.Count > 0 ? grid.SelectedRows[0].Index : -1;
+            grid.CurrentCell = grid[0, grid.Rows.Count - 1];
+            grid.CurrentCell = grid[0, row];
+            grid.ClearSelection();
+            if (selected >= 0)
+                grid.Rows[selected].Selected = true;
         }
 
         private void bottomGrid_Scroll(object sender, ScrollEventArgs e)

@@ -86,6 +86,34 @@ namespace Belsarel.Tests.Controls
                 Assert.Equal("Gender", chosen);
             }
         }
+
+        [Fact]
+        public void GridsPaintAndScrollTogether()
+        {
+            var grid = new SplitGrid();
+            using (Ui.Host(grid, 500, 400))
+            {
+                grid.numColumns = 3;
+                grid.setTopGridData(Table(3, 50));
+                grid.setBottomGridData(Table(3, 50));
+                DataGridView top = Ui.Get<DataGridView>(grid, "topGrid"), bottom = Ui.Get<DataGridView>(grid, "bottomGrid");
+                foreach (DataGridView g in new[] { top, bottom })
+                    using (var bitmap = new Bitmap(g.Width, g.Height))
+                    {
+                        using (var graphics = Graphics.FromImage(bitmap))
+                            Ui.Call(g, "OnPaint", new PaintEventArgs(graphics, g.ClientRectangle));
+                        Rectangle cell = g.GetCellDisplayRectangle(0, 0, false);
+                        Assert.Contains(Enumerable.Range(cell.Left + 2, cell.Width - 4).SelectMany(x => Enumerable.Range(cell.Top + 2, cell.Height - 4).Select(y => bitmap.GetPixel(x, y))), p => p.A == 255 && p.R < 100 && p.G < 100 && p.B < 100);
+                    }
+
+                bottom.Rows[1].Selected = true;
+                Ui.Call(top, "OnMouseWheel", new MouseEventArgs(MouseButtons.None, 0, 10, 10, -120));
+                int first = top.HitTest(2, top.ColumnHeadersHeight + 2).RowIndex;
+                Assert.True(first > 0);
+                Assert.Equal(first, bottom.HitTest(2, 2).RowIndex);
+                Assert.Equal(new[] { 1 }, bottom.SelectedRows.Cast<DataGridViewRow>().Select(r => r.Index));
+            }
+        }
     }
 
     public class WindowedSplitGridTests
@@ -194,7 +222,7 @@ namespace Belsarel.Tests.Controls
         public void ShowsWindowOfLargeFileAndScrolls()
         {
             string big = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
-            File.WriteAllLines(big, Enumerable.Range(0, 5000).Select(i => "row " + i));
+            File.WriteAllLines(big, Enumerable.Range(0, 5000).Select(i => "row " + i + " " + new string('.', 80)));
             string small = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
             File.WriteAllLines(small, new[] { "one", "two" });
 
@@ -204,12 +232,18 @@ namespace Belsarel.Tests.Controls
                 box.Filename = big;
                 var text = Ui.Get<RichTextBox>(box, "mTextBox");
                 Assert.True(box.VScrollBarVisible);
-                Assert.StartsWith("row 0" + Environment.NewLine + "row 1", text.Text);
+                Assert.StartsWith("row 0 ", text.Text);
+                Assert.Equal(0, text.GetLineFromCharIndex(text.GetCharIndexFromPosition(new Point(2, 2))));
                 var bar = Ui.Get<VScrollBar>(box, "vscrollbar");
+                Ui.Call(box, "vscrollbar_Scroll", bar, new ScrollEventArgs(ScrollEventType.ThumbTrack, 100));
+                Ui.Call(box, "vscrollbar_Scroll", bar, new ScrollEventArgs(ScrollEventType.EndScroll, 100));
+                int last = text.GetPositionFromCharIndex(text.Text.IndexOf("row 4999 ")).Y;
+                Assert.InRange(last, 0, text.Height - SystemInformation.HorizontalScrollBarHeight - text.Font.Height);
+                box.Filename = big;
                 Ui.Call(box, "vscrollbar_Scroll", bar, new ScrollEventArgs(ScrollEventType.SmallIncrement, 0));
-                Assert.StartsWith("row 1" + Environment.NewLine, text.Text);
+                Assert.StartsWith("row 1 ", text.Text);
                 Ui.Call(box, "vscrollbar_Scroll", bar, new ScrollEventArgs(ScrollEventType.LargeIncrement, 0));
-                Assert.False(text.Text.StartsWith("row 1" + Environment.NewLine));
+                Assert.False(text.Text.StartsWith("row 1 "));
                 Ui.Call(box, "vscrollbar_Scroll", bar, new ScrollEventArgs(ScrollEventType.SmallDecrement, 0));
 
                 box.Filename = small;

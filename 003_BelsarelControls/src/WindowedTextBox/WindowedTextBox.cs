@@ -25,12 +25,11 @@ namespace Belsarel.Controls.WindowedTextBox
         {
             get
             {
-                // Line height is measured from a sample string in the box's font; the count covers
-                // the height above the horizontal scrollbar, rounded up, plus one so a partly
-                // shown bottom line is still filled. For example 312 px high, 17 px bar, 11 px
-                // lines gives ceil(26.8) + 1 = 28.
-                int height = TextRenderer.MeasureText("dummy", mTextBox.Font).Height;
-                int lineCount = (int)Math.Ceiling((double)((mTextBox.Height - SystemInformation.HorizontalScrollBarHeight) / (double)height)) + 1;
+                // Line height is the font's line spacing; the count is the whole lines that fit
+                // above the horizontal scrollbar, so the last line read is in view. For example
+                // 312 px high, 17 px bar, 11 px lines gives 26.
+                int height = mTextBox.Font.Height;
+                int lineCount = (mTextBox.Height - SystemInformation.HorizontalScrollBarHeight) / height;
 
                 return lineCount;
             }
@@ -112,8 +111,9 @@ namespace Belsarel.Controls.WindowedTextBox
             }
             
             this.mTextBox.Text = sb.ToString();
-            // The caret goes to the end of the text with nothing selected.
-            mTextBox.SelectionStart = mTextBox.Text.Length;
+            // The caret goes to the start of the text with nothing selected, so the box shows the
+            // reader's lines from the first.
+            mTextBox.SelectionStart = 0;
             mTextBox.SelectionLength = 0;
             mTextBox.Enabled = true;
         }
