@@ -32,18 +32,19 @@ namespace Belsarel.Utilities
             {
                 key = Registry.CurrentUser.CreateSubKey(m_registryLocation);
             }
+            TimebombRegistryEntry entry = (TimebombRegistryEntry)BinaryRegistry.getVal(key, m_versionID);
             // First run of this version on this account: record start and last-run time so the
             // period counts from now.
-            if (BinaryRegistry.getVal(key, m_versionID) == null)
+            if (entry == null)
             {
                 TimebombRegistryEntry newEntry = new TimebombRegistryEntry();                
                 newEntry.firstRun = DateTime.UtcNow;
                 newEntry.lastRun = newEntry.firstRun;
                 newEntry.expired = false;
                 BinaryRegistry.setVal(key, m_versionID, newEntry);
+                entry = newEntry;
             }
             
-            TimebombRegistryEntry entry = (TimebombRegistryEntry)BinaryRegistry.getVal(key, m_versionID);
             // Expiry is sticky: nothing here clears the flag, so winding the clock back does not
             // restore use.
             if (entry.expired)
