@@ -359,25 +359,8 @@ namespace Belsarel.Controls
                 this.bottomGrid.FirstDisplayedScrollingRowIndex = this.topGrid.FirstDisplayedScrollingRowIndex;
             else if (e.ScrollOrientation == ScrollOrientation.HorizontalScroll)
                 this.topGrid.HorizontalScrollingOffset = this.bottomGrid.HorizontalScrollingOffset;
-            // Mono reports a vertical scroll as horizontal and its FirstDisplayedScrollingRowIndex
-            // does not scroll, so the row at the top grid's upper edge is also shown first below.
-            int first = this.topGrid.HitTest(2, this.topGrid.ColumnHeadersHeight + 2).RowIndex;
-            if (first >= 0 && first < this.bottomGrid.Rows.Count && first != this.bottomGrid.HitTest(2, 2).RowIndex)
-                showRowFirst(this.bottomGrid, first);
-        }
-
-        /// <summary>
-        /// Scrolls the grid so that the row is its first shown row, by making the last row and
-        /// then the row current; the grid's selection is kept.
-        /// </summary>
-        private static void showRowFirst(DataGridView grid, int row)
-        {
-            int selected = grid.SelectedRows.Count > 0 ? grid.SelectedRows[0].Index : -1;
-            grid.CurrentCell = grid[0, grid.Rows.Count - 1];
-            grid.CurrentCell = grid[0, row];
-            grid.ClearSelection();
-            if (selected >= 0)
-                grid.Rows[selected].Selected = true;
+            // Mono reports a vertical scroll as horizontal, so the rows are matched after either.
+            this.bottomGrid.FirstDisplayedScrollingRowIndex = this.topGrid.FirstDisplayedScrollingRowIndex;
         }
 
         private void bottomGrid_Scroll(object sender, ScrollEventArgs e)
@@ -392,6 +375,8 @@ namespace Belsarel.Controls
             }
             else if (e.ScrollOrientation == ScrollOrientation.VerticalScroll)
                 this.topGrid.FirstDisplayedScrollingRowIndex = this.bottomGrid.FirstDisplayedScrollingRowIndex;
+            // Mono reports a vertical scroll as horizontal, so the rows are matched after either.
+            this.topGrid.FirstDisplayedScrollingRowIndex = this.bottomGrid.FirstDisplayedScrollingRowIndex;
             this.ResumeLayout();
         }
 

@@ -62,6 +62,17 @@ namespace Belsarel.Tests.Controls
         }
 
         /// <summary>
+        /// Clicks the control at the point with the left button.
+        /// </summary>
+        public static void Click(Control c, int x, int y)
+        {
+            var e = new MouseEventArgs(MouseButtons.Left, 1, x, y, 0);
+            Call(c, "OnMouseDown", e);
+            Call(c, "OnMouseUp", e);
+            Application.DoEvents();
+        }
+
+        /// <summary>
         /// Types text into an auto-complete box's text box, then presses the keys.
         /// </summary>
         public static void Type(Control autoCompleteBox, string text, params Keys[] keys)

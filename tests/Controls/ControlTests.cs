@@ -114,6 +114,45 @@ namespace Belsarel.Tests.Controls
                 Assert.Equal(new[] { 1 }, bottom.SelectedRows.Cast<DataGridViewRow>().Select(r => r.Index));
             }
         }
+
+        [Fact]
+        public void LowerBarsKeepBothGridsAndTheBoxesInStep()
+        {
+            var grid = new SplitGrid();
+            using (Ui.Host(grid, 500, 400))
+            {
+                grid.numColumns = 9;
+                DataTable t = Table(9, 50);
+                for (int c = 1; c < 9; c += 3) t.Columns[c].ColumnName = "a much longer column heading " + c;
+                grid.setTopGridData(t);
+                grid.setBottomGridData(t.Copy());
+                grid.resizeColumns();
+                Application.DoEvents();
+                DataGridView top = Ui.Get<DataGridView>(grid, "topGrid"), bottom = Ui.Get<DataGridView>(grid, "bottomGrid");
+                var boxes = Ui.Get<List<AutoCompleteBox>>(grid, "markersItems");
+                HScrollBar across = bottom.Controls.OfType<HScrollBar>().First();
+                VScrollBar down = bottom.Controls.OfType<VScrollBar>().First();
+                Func<DataGridView.HitTestInfo> inStep = () =>
+                {
+                    DataGridView.HitTestInfo a = top.HitTest(2, top.ColumnHeadersHeight + 2), b = bottom.HitTest(2, 2);
+                    Assert.Equal(Tuple.Create(b.RowIndex, b.ColumnIndex), Tuple.Create(a.RowIndex, a.ColumnIndex));
+                    Assert.Equal(bottom.GetCellDisplayRectangle(b.ColumnIndex, b.RowIndex, false).Left, boxes[b.ColumnIndex].Left);
+                    return b;
+                };
+
+                for (int i = 0; i < 6; i++) Ui.Click(down, down.Width / 2, down.Height - 4);
+                Assert.Equal(6, inStep().RowIndex);
+                for (int i = 0; i < 3; i++) Ui.Click(across, across.Width - 4, across.Height / 2);
+                Assert.Equal(3, inStep().ColumnIndex);
+                Ui.Click(across, across.Width - 60, across.Height / 2);
+                int end = inStep().ColumnIndex;
+                Assert.True(end > 3, end.ToString());
+                Ui.Click(across, across.Width - 4, across.Height / 2);
+                Assert.Equal(end, inStep().ColumnIndex);
+                Ui.Click(down, down.Width / 2, down.Height - 40);
+                Assert.True(inStep().RowIndex > 6);
+            }
+        }
     }
 
     public class WindowedSplitGridTests
@@ -212,6 +251,46 @@ namespace Belsarel.Tests.Controls
                 Assert.Equal("Corrupt row (wrong number of columns)", corrupt.Cells[0].Value);
                 Assert.Equal(Color.LightBlue, corrupt.Cells[1].InheritedStyle.BackColor);
                 Assert.True(corrupt.Cells[1].InheritedStyle.Font.Italic);
+            }
+        }
+
+        [Fact]
+        public void ScrolledSidewaysBothGridsAndTheBoxesStayInStep()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
+            File.WriteAllLines(path, Enumerable.Range(0, 60).Select(r => string.Join(",", Enumerable.Range(0, 14).Select(c => "r" + r + "c" + c))));
+            var grid = new WindowedSplitGrid();
+            using (Ui.Host(grid, 900, 500))
+            {
+                grid.config(path, line => FileParser.parseLine(line, ',', FileParser.EMPTY_CHAR), true, 14,
+                    new List<WindowedSplitGridItem> { raw }, 0, 100000);
+                Application.DoEvents();
+                var top = Ui.Get<DataGridView>(grid, "top");
+                var bottom = Ui.Get<DataGridView>(grid, "bottom");
+                var headers = Ui.Get<List<TextBox>>(grid, "headerControls");
+                var boxes = Ui.Get<List<AutoCompleteBox>>(grid, "acBoxes");
+                HScrollBar across = bottom.Controls.OfType<HScrollBar>().First();
+                Func<int> inStep = () =>
+                {
+                    int c = bottom.HitTest(2, 2).ColumnIndex;
+                    Assert.Equal(c, top.HitTest(2, 2).ColumnIndex);
+                    int left = bottom.GetCellDisplayRectangle(c, 0, false).Left;
+                    Assert.Equal(new[] { left, left }, new[] { headers[c].Left, boxes[c].Left });
+                    return c;
+                };
+
+                for (int i = 0; i < 2; i++) Ui.Click(across, across.Width - 4, across.Height / 2);
+                Assert.Equal(2, inStep());
+                Ui.Click(across, across.Width - 100, across.Height / 2);
+                int end = inStep();
+                Assert.True(end > 2, end.ToString());
+                Ui.Click(across, across.Width - 4, across.Height / 2);
+                Assert.Equal(end, inStep());
+                Ui.Call(grid, "OnScroll", Ui.Get<VScrollBar>(grid, "vScrollTop"), new ScrollEventArgs(ScrollEventType.SmallIncrement, 0));
+                Assert.Equal("r2c0", top[0, 0].Value);
+                Assert.Equal(end, inStep());
+                Ui.Click(across, 4, across.Height / 2);
+                Assert.Equal(end - 1, inStep());
             }
         }
     }

@@ -693,6 +693,8 @@ namespace Belsarel.Controls.WindowedSplitGrid {
                 toLoadB[i] = row;
             }
             bottom.Rows.AddRange(toLoadB);
+            // Replacing the rows can scroll the grid back to its first column (Mono does).
+            bottom.HorizontalScrollingOffset = top.HorizontalScrollingOffset;
             CheckRowForError();
             top.Scroll += OnScrollBottom;
             bottom.Scroll += OnScrollBottom;            
