@@ -86,6 +86,11 @@ namespace Elements
             {
                 return ReadResult.EMPTY;
             }
+            // A line that ends before an element's last position cannot be cut into its fields.
+            if (FWEs.Any(fwe => line.Length < fwe.Position - (int)positionBase + fwe.Width))
+            {
+                return ReadResult.BAD;
+            }
             rawCols = parseLine(line);
             // parseLine returns one value per element, so this count always matches.
             if (rawCols.Count == FWEs.Count)

@@ -35,7 +35,7 @@ namespace Belsarel.Utilities
             foreach (char s in number.ToCharArray())
             {
                 alpha = Array.IndexOf(alphanumeric, s);
-                if (alpha < 0) throw new ArgumentOutOfRangeException("number");
+                if (alpha < 0 || alpha >= baseX) throw new ArgumentOutOfRangeException("number");
 
                 // Because this is unchecked, values above ulong.MaxValue wrap modulo 2^64 without
                 // error. For example, "ZZ" gives 35*36+35 = 1295.

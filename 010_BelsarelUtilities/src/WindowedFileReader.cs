@@ -38,9 +38,9 @@ namespace Belsarel.Utilities
             {
                 int linesAfterFirstVisible = (_lines.Count - VisibleLines - firstVisibleLineNdx);
 
-                if (linesAfterFirstVisible == 0 && checkWindow(WindowPosition.EndOfFile))
+                if (linesAfterFirstVisible <= 0 && checkWindow(WindowPosition.EndOfFile))
                 {
-                    // end of the file
+                    // the file's last line is in view (a file shorter than the view shows whole)
                     return (100);
                 }
 
@@ -99,7 +99,8 @@ namespace Belsarel.Utilities
             const int READER_BUFFER_SIZE = DEFAULT_READER_BUFFER_SIZE;
 
             var lines = new List<Line>();
-            char[] buf = new char[READER_BUFFER_SIZE];
+            // A line can fill the whole window, one character a byte, and the end marker follows it.
+            char[] buf = new char[Math.Max(READER_BUFFER_SIZE, readSize_ + 1)];
 
             Int64 line_pos = END_OF_FILE_POS;
 
@@ -121,10 +122,12 @@ namespace Belsarel.Utilities
                 reader.BaseStream.Seek(startReadPos, SeekOrigin.Begin);
                 // Positions are UTF-8 byte offsets, so the window starts on a whole character.
                 while (startReadPos > 0 && (reader.BaseStream.ReadByte() & 0xC0) == 0x80) startReadPos++;
+                // The reader skips a byte order mark at the file's start, so the first line begins after it.
+                bool bom = startReadPos == 0 && reader.BaseStream.ReadByte() == 0xEF && reader.BaseStream.ReadByte() == 0xBB && reader.BaseStream.ReadByte() == 0xBF;
                 reader.BaseStream.Seek(startReadPos, SeekOrigin.Begin);
 
                 int charCount = 0;
-                Int64 readPos = startReadPos;
+                Int64 readPos = startReadPos + (bom ? 3 : 0);
 
                 while (true)
                 {

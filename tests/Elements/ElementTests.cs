@@ -196,6 +196,7 @@ namespace Belsarel.Tests.Elements
             Assert.Equal(new[] { "10001", "12" }, raw);
             Assert.Equal(new[] { "10001", "12.00" }, std);
             Assert.Equal(ReadResult.EMPTY, back.processLine("", out raw, out std));
+            Assert.Equal(ReadResult.BAD, back.processLine("10001", out raw, out std));
             Assert.Throws<Exception>(() => back.HasHeader = true);
         }
 

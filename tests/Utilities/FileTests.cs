@@ -163,5 +163,25 @@ namespace Belsarel.Tests.Utilities
                 Assert.Equal(lines[i], Visible(r)[0].text);
             }
         }
+
+        [Fact]
+        public void ShortFilesByteOrderMarksAndLinesLongerThanTheBuffer()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
+            File.WriteAllText(path, "");
+            Assert.Equal(100, new WindowedFileReader(path, 10).FileFraction);
+            File.WriteAllText(path, "a\nb\n");
+            Assert.Equal(100, new WindowedFileReader(path, 10).FileFraction);
+
+            File.WriteAllText(path, string.Join("\n", Enumerable.Range(0, 100).Select(i => "line" + i.ToString("D3"))) + "\n", new UTF8Encoding(true));
+            var r = new WindowedFileReader(path, 10, 400);
+            Assert.Equal(3 + 8, Visible(r)[1].pos);
+            for (int i = 0; i < 40; i++) r.lineDown();
+            Assert.Equal("line040", Visible(r)[0].text);
+
+            string line = new string('x', 1500000);
+            File.WriteAllText(path, "a\n" + line + "\nb\n");
+            Assert.Equal(line, Visible(new WindowedFileReader(path, 10, 4 * 1024 * 1024))[1].text);
+        }
     }
 }

@@ -43,21 +43,23 @@ namespace Belsarel.Utilities.Binary
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void save(String ffilename, object o)
         {
-            Stream stream = File.Open(ffilename, FileMode.OpenOrCreate);
-            BinaryFormatter bFormatter = new BinaryFormatter();
-            bFormatter.Serialize(stream, o);
-            stream.Flush();
-            stream.Close();
+            using (Stream stream = File.Open(ffilename, FileMode.Create))
+            {
+                BinaryFormatter bFormatter = new BinaryFormatter();
+                bFormatter.Serialize(stream, o);
+                stream.Flush();
+            }
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static object load(String ffilename)
         {
-            Stream stream = File.OpenRead(ffilename);
-            BinaryFormatter bFormatter = new BinaryFormatter();
-            object o = bFormatter.Deserialize(stream);
-            stream.Close();
-            return(o);
+            using (Stream stream = File.OpenRead(ffilename))
+            {
+                BinaryFormatter bFormatter = new BinaryFormatter();
+                object o = bFormatter.Deserialize(stream);
+                return(o);
+            }
         }
     }
 }
