@@ -35,6 +35,10 @@ namespace Belsarel.Tests
             Assert.Equal("", job.getOutput());
             release.Set();
             WaitFor(() => job.getState() == (int)Job.states.done);
+
+            job.start();
+            WaitFor(() => job.getState() == (int)Job.states.done);
+            Assert.Contains("hello", job.getOutput());
         }
 
         [Fact]

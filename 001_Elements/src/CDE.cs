@@ -73,7 +73,8 @@ namespace Elements
             set
             {
                 dbPath = value;
-                d = new HashSet<string>(File.ReadAllLines(value.Replace('\\', Path.DirectorySeparatorChar))
+                // The list is found beside the element library, wherever the program was started from.
+                d = new HashSet<string>(File.ReadAllLines(Path.Combine(Path.GetDirectoryName(GetType().Assembly.Location), value.Replace('\\', Path.DirectorySeparatorChar)))
                     .Select(x => x.Trim()).Where(x => x.Length > 0));
             }
         }

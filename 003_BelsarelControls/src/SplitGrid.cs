@@ -144,9 +144,12 @@ namespace Belsarel.Controls
                 {
                     foreach (DataGridView dgv in gridList)
                     {
-                        dgv.Columns[i].Width = Math.Max(columnWidth[i], controlDefaultWidth);
+                        // A grid with no data has no columns yet.
+                        if (dgv.DataSource != null)
+                            dgv.Columns[i].Width = Math.Max(columnWidth[i], controlDefaultWidth);
                     }
                 }
+                g.Dispose();
                 // The marker boxes follow the new column widths.
                 this.middleControl_refresh();
             }
@@ -192,9 +195,9 @@ namespace Belsarel.Controls
                 this.bottomGrid.Rows[oldSelectedIndex].Selected = true;
 
             // resize columns
-            for (int i = 0; i < this.bottomGrid.Columns.Count; i++)
+            for (int i = 0; i < this.bottomGrid.Columns.Count && i < this.topGrid.Columns.Count; i++)
             {
-                // Bottom widths follow the top grid, which needs at least as many columns.
+                // Bottom widths follow the top grid's, once it has columns.
                 this.bottomGrid.Columns[i].Width = this.topGrid.Columns[i].Width;
             }
             
@@ -222,6 +225,7 @@ namespace Belsarel.Controls
             foreach (AutoCompleteBox c in markersItems)
             {
                 this.Controls.Remove(c);
+                c.Dispose();
             }
             markersItems.Clear();
             for (int i = 0; i < k; i++)
@@ -315,7 +319,7 @@ namespace Belsarel.Controls
             this.topGrid.Height = topGridHeight+topGrid.ColumnHeadersHeight- sp;
             this.middleEdit.Width = topGrid.Width;
             this.bottomGrid.Height = topGridHeight;
-            this.middleEdit.Height = this.middleEdit.Height + sp;
+            this.middleEdit.Height = markerControlHeight + sp;
             this.middleEdit.Top = topGrid.Bottom + middleMarginH;
             this.bottomGrid.Top = topGrid.Bottom + 2 * middleMarginH + markerControlHeight;
             foreach (AutoCompleteBox m in markersItems)
@@ -418,10 +422,14 @@ namespace Belsarel.Controls
             // A negative row index means a header was clicked, which selects nothing.
             if (e.RowIndex >= 0)
             {
+                // The grids can hold different row counts; a row only one of them has is
+                // selected there alone.
                 topGrid.ClearSelection();
-                topGrid.Rows[e.RowIndex].Selected = true;
+                if (e.RowIndex < topGrid.Rows.Count)
+                    topGrid.Rows[e.RowIndex].Selected = true;
                 bottomGrid.ClearSelection();
-                bottomGrid.Rows[e.RowIndex].Selected = true;
+                if (e.RowIndex < bottomGrid.Rows.Count)
+                    bottomGrid.Rows[e.RowIndex].Selected = true;
             }
         }
 
@@ -444,12 +452,14 @@ namespace Belsarel.Controls
                     B = this.topGrid;
                 }
                 DataGridViewSelectedRowCollection selRows = A.SelectedRows;
-                // Only a single selected row is mirrored, at the same index in the other grid.
+                // Only a single selected row is mirrored, at the same index in the other grid when it
+                // has that row.
                 if (selRows.Count == 1)
                 {
                     int index = selRows[0].Index;
                     B.ClearSelection();
-                    B.Rows[index].Selected = true;
+                    if (index < B.Rows.Count)
+                        B.Rows[index].Selected = true;
                 }
                 this.ResumeLayout();
             }

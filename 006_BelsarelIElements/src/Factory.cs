@@ -96,7 +96,8 @@ namespace Belsarel.IElements {
 		}
 		private static string checkAssemblyPath(string assemblyPath) {
 			if (!string.IsNullOrEmpty(assemblyPath)) {
-				return assemblyPath;
+				// A bare file name, as a format saves it, lies beside this assembly.
+				return Path.Combine(Path.GetDirectoryName(typeof(Factory).Assembly.Location), assemblyPath);
 			} else {
 				return Util.getLatestAssembly;
 			}

@@ -17,7 +17,7 @@ namespace Belsarel.IElements {
 				this.minorVer = minor;
 			}
 			static AssemblyVersion() {
-				rxAssemblyVersion = new Regex(@"Elements_(\d+).(\d+).dll");
+				rxAssemblyVersion = new Regex(@"Elements_(\d+)\.(\d+)\.dll$");
 			}
 			public static bool TryParseFileName(string path, out AssemblyVersion result) {
 				Match match = rxAssemblyVersion.Match(path);
@@ -42,18 +42,19 @@ namespace Belsarel.IElements {
 				} else if (minorVer < another.minorVer) {
 					return -1;
 				}
-				throw new Exception("WTF?!");
+				return 0;
 			}
 		}
 		public static string getLatestAssembly {
 			get {
 				SortedList<AssemblyVersion, string> verSortedListElements = new SortedList<AssemblyVersion, string>();
-				string appPath = Directory.GetCurrentDirectory();
+				// The element library lies beside this assembly, wherever the program was started from.
+				string appPath = Path.GetDirectoryName(typeof(Util).Assembly.Location);
 				string[] elementFiles = Directory.GetFiles(appPath, "Elements_*", SearchOption.TopDirectoryOnly);
 				AssemblyVersion verExtracted;
 				foreach (string elementFile in elementFiles) {
 					if (AssemblyVersion.TryParseFileName(elementFile, out verExtracted)) {
-						verSortedListElements.Add(verExtracted, elementFile);
+						verSortedListElements[verExtracted] = elementFile;
 					}
 				}
 				

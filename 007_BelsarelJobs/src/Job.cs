@@ -63,10 +63,9 @@ namespace Belsarel.Jobs
 			this.stateMachine.addEntry(Job.states.running, Job.inputs.cancel, new FSM.actionFcn(this.onCancel), Job.states.cancelPending);
 			this.stateMachine.addEntry(Job.states.running, Job.inputs.done, new FSM.actionFcn(this.onFinished), Job.states.done);
 			this.stateMachine.addEntry(Job.states.running, Job.inputs.errorOccured, new FSM.actionFcn(this.onFinished), Job.states.errored);
-			// A finished or cancelled job can start again, but with no action, so no new threads
-			// are spawned and comm is not reset.
-			this.stateMachine.addEntry(Job.states.done, Job.inputs.start, null, Job.states.running);
-			this.stateMachine.addEntry(Job.states.cancelled, Job.inputs.start, null, Job.states.running);
+			// A finished or cancelled job can start again, with new threads and comm reset.
+			this.stateMachine.addEntry(Job.states.done, Job.inputs.start, new FSM.actionFcn(this.onStart), Job.states.running);
+			this.stateMachine.addEntry(Job.states.cancelled, Job.inputs.start, new FSM.actionFcn(this.onStart), Job.states.running);
 			this.stateMachine.addEntry(Job.states.cancelPending, Job.inputs.done, new FSM.actionFcn(this.onFinished), Job.states.cancelled);
 			this.stateMachine.addEntry(Job.states.cancelPending, Job.inputs.errorOccured, new FSM.actionFcn(this.onFinished), Job.states.cancelled);
 			// Pause and resume only set a flag; the worker must call workerPause() for them to

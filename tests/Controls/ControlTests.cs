@@ -153,6 +153,28 @@ namespace Belsarel.Tests.Controls
                 Assert.True(inStep().RowIndex > 6);
             }
         }
+
+        [Fact]
+        public void OneGridBoundOrShorterThanTheOther()
+        {
+            var grid = new SplitGrid();
+            using (Ui.Host(grid, 500, 400))
+            {
+                grid.numColumns = 3;
+                grid.setBottomGridData(Table(3, 2));
+                grid.resizeColumns();
+                grid.setTopGridData(Table(3, 5));
+                DataGridView top = Ui.Get<DataGridView>(grid, "topGrid"), bottom = Ui.Get<DataGridView>(grid, "bottomGrid");
+                Ui.Call(top, "OnCellMouseDown", new DataGridViewCellMouseEventArgs(0, 4, 2, 2, new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0)));
+                Assert.True(top.Rows[4].Selected);
+                Assert.Empty(bottom.SelectedRows);
+
+                top.Focus();
+                top.ClearSelection();
+                top.Rows[3].Selected = true;
+                Assert.Empty(bottom.SelectedRows);
+            }
+        }
     }
 
     public class WindowedSplitGridTests
@@ -226,6 +248,11 @@ namespace Belsarel.Tests.Controls
 
                 grid.HasHeader = false;
                 Assert.Equal(new[] { "Col 0", "Col 1", "Col 2" }, headers.Select(h => h.Text));
+
+                grid.config(Path.GetTempFileName(), line => FileParser.parseLine(line, ',', FileParser.EMPTY_CHAR), true, 2,
+                    new List<WindowedSplitGridItem> { raw }, 0, 2000);
+                Assert.Equal(new[] { "Col 0", "Col 1" }, headers.Select(h => h.Text));
+                Assert.Equal(0, top.Rows.Count);
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Belsarel.IElements;
 using Xunit;
@@ -198,6 +199,25 @@ namespace Belsarel.Tests.Elements
             Assert.Equal(ReadResult.EMPTY, back.processLine("", out raw, out std));
             Assert.Equal(ReadResult.BAD, back.processLine("10001", out raw, out std));
             Assert.Throws<Exception>(() => back.HasHeader = true);
+        }
+
+        [Fact]
+        public void FactoryFindsTheLibraryFromAnyFolderPastLookAlikeFiles()
+        {
+            string config = Path.Combine(Path.GetDirectoryName(typeof(Factory).Assembly.Location), "Elements_1.0.dll.config");
+            string cwd = Directory.GetCurrentDirectory();
+            File.WriteAllText(config, "<configuration/>");
+            Directory.SetCurrentDirectory(Path.GetTempPath());
+            try
+            {
+                Assert.Equal("10001", Factory.makeCDE("ZipCode").standardize("10001"));
+                Assert.Equal(FormatType.delimited.ToString(), Factory.makeFormat(Factory.makeFormat(FormatType.delimited).toXml()).type);
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(cwd);
+                File.Delete(config);
+            }
         }
 
         [Fact]

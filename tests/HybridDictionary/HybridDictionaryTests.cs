@@ -54,7 +54,7 @@ namespace Belsarel.Tests.HybridDictionary
         public void EsentHashSetAcrossTheSwitch()
         {
             var s = new Esent.HybridHashSet<string>(2);
-            foreach (string x in new[] { "a", "b", "c", "d", "e", "b" }) s.Add(x);
+            foreach (string x in new[] { "a", "b", "c", "d", "e", "b", "e" }) s.Add(x);
             string folder = Field<string>(s, "_OndiskName");
             Assert.True(Directory.Exists(folder));
             Assert.Equal(5, s.Count);
@@ -77,6 +77,11 @@ namespace Belsarel.Tests.HybridDictionary
             Assert.Equal("x", d[3]);
             Assert.True(d.Remove(0));
             Assert.Equal(new[] { 1, 2, 3, 4 }, d.Keys.OrderBy(k => k));
+
+            // Dictionaries that move to disk in the same millisecond keep stores of their own.
+            var many = Enumerable.Range(0, 20).Select(i => new HomeGrown.HybridDictionary<int, string>(0)).ToList();
+            for (int i = 0; i < many.Count; i++) many[i].Add(i, "v");
+            Assert.All(Enumerable.Range(0, 20), i => Assert.Equal(new[] { i }, many[i].Keys));
         }
 
         [Fact]

@@ -21,7 +21,12 @@ namespace Belsarel.Controls.WindowedSplitGrid
         public Font textFont
         {
             get { return mLabel.Font; }
-            set { mLabel.Font = value; }
+            set
+            {
+                mLabel.Font = value;
+                // A new font changes the auto-sized label's size, so it is centred again.
+                centerLabel();
+            }
         }
 
         public Color color

@@ -248,9 +248,11 @@ namespace Belsarel.Controls.WindowedSplitGrid {
             panel.SuspendLayout();
             foreach (TextBox tb in headerControls) {
                 panel.Controls.Remove(tb);
+                tb.Dispose();
             }
             foreach (AutoCompleteBox b in acBoxes) {
                 panel.Controls.Remove(b);
+                b.Dispose();
             }
             panel.ResumeLayout();
             headerControls.Clear();
@@ -264,19 +266,16 @@ namespace Belsarel.Controls.WindowedSplitGrid {
             using (var sr = new StreamReader(filename)) {
                 String rowText = sr.ReadLine();
 
-                if (rowText != null) {
-                    var cols = lineParser(rowText);
+                var cols = rowText != null ? lineParser(rowText) : new List<String>();
 
-                    // Header text is used only when the first line has exactly numColumns fields;
-                    // otherwise names come from ColumnNameFormat. An empty file leaves _headers
-                    // empty.
-                    if (_hasHeader && cols.Count == numColumns) {
-                        for (int i = 0; i < numColumns; i++)
-                            this._headers.Add(cols[i]);
-                    } else {
-                        for (int i = 0; i < numColumns; i++)
-                            this._headers.Add(String.Format(_columnNameFormat, i));
-                    }
+                // Header text is used only when the first line has exactly numColumns fields;
+                // otherwise, as in an empty file, names come from ColumnNameFormat.
+                if (_hasHeader && cols.Count == numColumns) {
+                    for (int i = 0; i < numColumns; i++)
+                        this._headers.Add(cols[i]);
+                } else {
+                    for (int i = 0; i < numColumns; i++)
+                        this._headers.Add(String.Format(_columnNameFormat, i));
                 }
                 
             }
@@ -409,9 +408,11 @@ namespace Belsarel.Controls.WindowedSplitGrid {
             panel.SuspendLayout();
             foreach (TextBox tb in headerControls) {
                 panel.Controls.Remove(tb);
+                tb.Dispose();
             }
             foreach (AutoCompleteBox b in acBoxes) {
                 panel.Controls.Remove(b);
+                b.Dispose();
             }
             headerControls.Clear();
             acBoxes.Clear();
@@ -891,6 +892,7 @@ namespace Belsarel.Controls.WindowedSplitGrid {
             for (int i = 0; i < this.numColumns; i++) {
                 other.Columns[i].Width = columnWidths[i];
             }
+            g.Dispose();
             RefreshBottomColumns();
         }
 

@@ -149,10 +149,10 @@ namespace Belsarel.HybridDictionary.ESENTBased
         {
             if (!this._Ondisk)
             {
-                // The name is unique only to the millisecond and is built from several separate
-                // reads of DateTime.Now. It starts with the pattern so that cleanup in later
+                // The time gives the name its order and a new GUID keeps it unique between
+                // instances and processes. It starts with the pattern so that cleanup in later
                 // instances can find it once it is stale.
-                this._OndiskName = Path.Combine(this._basePath, string.Format("{0}-{1}-{2}-{3}-{4}-{5}-{6}-{7}.db", new object[] { this._patternName, DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second, DateTime.Now.Millisecond }));
+                this._OndiskName = Path.Combine(this._basePath, string.Format("{0}-{1}-{2}-{3}-{4}-{5}-{6}-{7}-{8}.db", new object[] { this._patternName, DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second, DateTime.Now.Millisecond, Guid.NewGuid().ToString("N") }));
                 // PersistentDictionary treats this path as a directory holding the database files.
                 this._onDisk = new PersistentDictionary<T_KEY, T_VALUE>(this._OndiskName);
                 this._Ondisk = true;
@@ -342,12 +342,13 @@ namespace Belsarel.HybridDictionary.ESENTBased
         {
             // Both the Dispose call and the finalizer come here, and the flag makes a second call
             // do nothing. Calls to the dictionary after this fail because the memory store is
-            // null.
+            // null. The finalizer leaves the disk store, which may be finalized already, to the
+            // stale-folder cleanup.
             if (!this._disposed)
             {
                 this._inMemory.Clear();
                 this._inMemory = null;
-                if (this._onDisk != null)
+                if (disposing && this._onDisk != null)
                 {
                     // The ESENT store must be closed before its files can be deleted.
                     this._onDisk.Dispose();

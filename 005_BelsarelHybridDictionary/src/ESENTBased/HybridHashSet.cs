@@ -84,8 +84,8 @@ namespace Belsarel.HybridDictionary.ESENTBased
             if (!this._Ondisk)
             {
                 // The name uses the same pattern as the dictionary, so cleanup in either class
-                // also removes the other's stale folders.
-                this._OndiskName = Path.Combine(this._basePath, string.Format("{0}-{1}-{2}-{3}-{4}-{5}-{6}-{7}.db", new object[] { this._patternName, DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second, DateTime.Now.Millisecond }));
+                // also removes the other's stale folders; a new GUID keeps it unique.
+                this._OndiskName = Path.Combine(this._basePath, string.Format("{0}-{1}-{2}-{3}-{4}-{5}-{6}-{7}-{8}.db", new object[] { this._patternName, DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second, DateTime.Now.Millisecond, Guid.NewGuid().ToString("N") }));
                 this._onDisk = new PersistentDictionary<T_KEY, bool>(this._OndiskName);
                 this._Ondisk = true;
             }
@@ -97,13 +97,13 @@ namespace Belsarel.HybridDictionary.ESENTBased
             if (this._Ondisk)
             {
                 // Once on disk, a key already in memory is passed to HashSet.Add again, which
-                // ignores it, so memory does not grow after the switch. A key already on disk
-                // makes the disk Add throw before the counter is incremented.
+                // ignores it, so memory does not grow after the switch. A key already on disk is
+                // ignored too, as a set does.
                 if (this._inMemory.Contains(key))
                 {
                     this._inMemory.Add(key);
                 }
-                else
+                else if (!this._onDisk.ContainsKey(key))
                 {
                     this._onDisk.Add(key, false);
                     this._counterOndisk++;
@@ -217,7 +217,9 @@ namespace Belsarel.HybridDictionary.ESENTBased
             {
                 this._inMemory.Clear();
                 this._inMemory = null;
-                if (this._onDisk != null)
+                // The finalizer leaves the disk store, which may be finalized already, to the
+                // stale-folder cleanup.
+                if (disposing && this._onDisk != null)
                 {
                     this._onDisk.Dispose();
                     this._onDisk = null;

@@ -47,10 +47,10 @@ namespace Belsarel.HybridDictionary.HomeGrown
                     }
                 }
             }
-            string fileNameFormat = "{0}-{1}-{2}-{3}-{4}-{5}-{6}-{7}.db";
-            // The name carries local time down to the millisecond, with no zero padding. Two
-            // instances created in the same millisecond get the same path.
-            dbPath = Path.Combine(tempPath, string.Format(fileNameFormat, tmpPrefix, DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second, DateTime.Now.Millisecond));
+            string fileNameFormat = "{0}-{1}-{2}-{3}-{4}-{5}-{6}-{7}-{8}.db";
+            // The name carries local time down to the millisecond, with no zero padding, and a new
+            // GUID, so instances created in the same millisecond get paths of their own.
+            dbPath = Path.Combine(tempPath, string.Format(fileNameFormat, tmpPrefix, DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second, DateTime.Now.Millisecond, Guid.NewGuid().ToString("N")));
             persistentDict = new PersistentDictionary<T_KEY, T_VALUE>(dbPath);
         }
         /// <summary>
@@ -58,6 +58,9 @@ namespace Belsarel.HybridDictionary.HomeGrown
         /// </summary>
         ~DiskDictionary()
         {
+            // A constructor that threw left no store to delete.
+            if (persistentDict == null)
+                return;
             persistentDict.Dispose();
             PersistentDictionaryFile.DeleteFiles(dbPath);
             try
