@@ -205,7 +205,6 @@ namespace Belsarel.Modules
                     ReadResult rr = fmt.processLine(rowData, out rawCols, out cleanCols);
                     rowData = OutputFormatter.makeDelimitedLine(rawCols, delimOut, textQualOut);
                     writer.WriteLine(rowData);
-                    fileReader.Close();
 
                     columnNames.Clear();
                     for (int i2 = 0; i2 < rawCols.Count; i2++)
@@ -213,6 +212,7 @@ namespace Belsarel.Modules
                         columnNames.Add(rawCols[i2]);
                     }
                 }
+                fileReader.Close();
             }
             else
             {
@@ -223,6 +223,12 @@ namespace Belsarel.Modules
                 {
                     columnNames.Add(string.Format("Column {0}", i2 + 1));
                 }
+            }
+            // A header with fewer fields than the format, or none in an empty file, leaves the
+            // remaining columns named by number.
+            for (int i2 = columnNames.Count; i2 < fmt.NumElements; i2++)
+            {
+                columnNames.Add(string.Format("Column {0}", i2 + 1));
             }
 
             if (dedupingOption == DedupeOption.column)

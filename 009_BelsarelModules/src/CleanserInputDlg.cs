@@ -304,12 +304,14 @@ namespace Belsarel.Modules
 
         private void buttonFileSelect_Click(object sender, EventArgs e)
         {
-            SaveFileDialog saveFileDialog = new SaveFileDialog();
-            if (saveFileDialog.ShowDialog() == DialogResult.OK)
+            using (SaveFileDialog saveFileDialog = new SaveFileDialog())
             {
-                outputPath = saveFileDialog.FileName;
-                fileFN.Text = System.IO.Path.GetFileName(outputPath);
-                toolTip1.SetToolTip(fileFN, outputPath);
+                if (saveFileDialog.ShowDialog() == DialogResult.OK)
+                {
+                    outputPath = saveFileDialog.FileName;
+                    fileFN.Text = System.IO.Path.GetFileName(outputPath);
+                    toolTip1.SetToolTip(fileFN, outputPath);
+                }
             }
         }
 
@@ -332,8 +334,8 @@ namespace Belsarel.Modules
 
             // These fields are only set on OK, so getParams before a successful OK reads null
             // tokens and throws.
-            outputFieldDelimiterNI = (Token) delimNI.SelectedItem;
-            outputTextQualifierNI = (Token) qualifierNI.SelectedItem;
+            outputFieldDelimiterNI = tokenOf(delimNI);
+            outputTextQualifierNI = tokenOf(qualifierNI);
             allFilesInDir = checkBox_allFilesInDir.Checked;
             dedupingOption = (DedupeOption)dedupeOption.SelectedItem;
             // The control shows the column 1-based (its minimum is 1); the Cleanser takes it
@@ -341,13 +343,23 @@ namespace Belsarel.Modules
             dedupeColNo = (int)numeric_deDupeColNo.Value - 1;
 
             settings.cleanser_outputFilename = outputPath;
-            settings.cleanser_outputFieldDelimiter = ((Token) this.delimNI.SelectedItem).xml;
-            settings.cleanser_outputTextQualifier = ((Token) this.qualifierNI.SelectedItem).xml;
+            settings.cleanser_outputFieldDelimiter = outputFieldDelimiterNI.xml;
+            settings.cleanser_outputTextQualifier = outputTextQualifierNI.xml;
             // Only output path, delimiter and qualifier are persisted; dedupe and merge choices
             // reset on each Load.
             settings.Save();
             DialogResult = DialogResult.OK;
             Close();
+        }
+
+        /// <summary>
+        /// The listed token whose label the box shows, or one made from text typed into the box
+        /// (which leaves the selection as it was under Mono, and empty under .NET).
+        /// </summary>
+        private static Token tokenOf(ComboBox box)
+        {
+            int ndx = box.FindStringExact(box.Text);
+            return ndx >= 0 ? (Token)box.Items[ndx] : TokenFactory.fromXml(box.Text);
         }
 
         public override System.Collections.Generic.Dictionary<String, Object> getParams()

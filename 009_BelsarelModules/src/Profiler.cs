@@ -242,7 +242,8 @@ namespace Belsarel.Modules
                 string buffer = sr.ReadLine(); // Header
                 sr.Close();
 
-                if (mFormat.HasHeader)
+                // An empty file has no header line, so its fields are named by number.
+                if (mFormat.HasHeader && buffer != null)
                 { mFormat.processLine(buffer, out mFieldNames, out columns); }
                 else
                 {
@@ -251,6 +252,12 @@ namespace Belsarel.Modules
                         mFieldNames.Add(string.Format("Column {0}", i + 1));
                     }
                 }
+            }
+            // A header with fewer fields than the format leaves the remaining fields named by
+            // number too, as the Cleanser names them.
+            for (int i = mFieldNames.Count; i < mFormat.NumElements; i++)
+            {
+                mFieldNames.Add(string.Format("Column {0}", i + 1));
             }
 
             // Define our fields.
@@ -450,7 +457,7 @@ namespace Belsarel.Modules
                                 // For example, a cap of 1,000 over 3 files gives 3,000, so 1,500
                                 // rows profiled shows 50%. Files shorter than the cap leave the
                                 // figure below 100% at the end.
-                                comm.progress = ((double)rowsProfiled / (double)(mMaxFieldWidth * files.Length)) * 100.0;
+                                comm.progress = ((double)rowsProfiled / ((double)mMaxFieldWidth * files.Length)) * 100.0;
                             }
                             else
                             {
@@ -683,6 +690,7 @@ namespace Belsarel.Modules
                 ((double)fileSizeAccumulator / (double)Constants.MB) / totalMillis));
 
             mDistinctValues.Dispose();
+            mDuplicateRecordPairs.Dispose();
 
             return fileProfiled;
         }

@@ -119,6 +119,14 @@ namespace Belsarel.Tests.Modules
             Assert.Equal("1", amount["Invalid"]);
             Assert.Equal("3", table.Rows[0]["Distinct"]);
             Assert.Equal("1999-01-02", table.Rows[0]["Min"]);
+
+            foreach (string file in new[] { "Born,Sex\n3/5/2001,M,10001,1\n", "" })
+            {
+                profiler = new Profiler();
+                ModuleRun.Run(profiler, ModuleRun.ProfilerInputs(ModuleRun.SampleFile(text: file)));
+                Assert.Equal((int)Job.states.done, profiler.getState());
+                Assert.Equal("Column 4", ((DataTable)profiler.getOutput("inputStatsTable")).Rows[3]["Field"]);
+            }
         }
 
         [Fact]
@@ -177,6 +185,12 @@ namespace Belsarel.Tests.Modules
             Assert.Equal("6", report.Descendants("rows").Single().Attribute("read").Value);
             Assert.Contains("a<b&c.csv", report.Descendants("output").Single().Value);
             Assert.Equal(4, report.Descendants("cde").Count());
+
+            cleanser = new Cleanser();
+            ModuleRun.Run(cleanser, ModuleRun.CleanserInputs(ModuleRun.SampleFile(text: "Born,Sex\n3/5/2001,M,10001,1\n"), output));
+            Assert.Equal((int)Job.states.done, cleanser.getState());
+            table = (DataTable)cleanser.getOutput("inputStatsTable");
+            Assert.Equal(new[] { "Born", "Sex", "Column 3", "Column 4" }, table.Rows.Cast<DataRow>().Select(r => r["Field"]));
         }
 
         [Theory]
@@ -342,6 +356,16 @@ namespace Belsarel.Tests.Modules
             Assert.Equal(0, p["dedupingColumnNumber"]);
             Assert.Equal(false, p["allFilesInDir"]);
             Assert.Equal("pipe", settings.cleanser_outputFieldDelimiter);
+
+            dlg = new CleanserInputDlg();
+            dlg.Show();
+            Application.DoEvents();
+            Ui.Get<ComboBox>(dlg, "delimNI").Text = "#";
+            Ui.Get<ComboBox>(dlg, "qualifierNI").Text = "~";
+            Ui.Get<Button>(dlg, "bOK").PerformClick();
+            Assert.Equal(DialogResult.OK, dlg.DialogResult);
+            Assert.Equal("#", dlg.getParams()["outputFieldDelimiter"]);
+            Assert.Equal("~", dlg.getParams()["outputTextQualifier"]);
         }
     }
 }
