@@ -110,6 +110,8 @@ namespace Belsarel.Modules
         {
             // On failure or cancel, no final collection or temp-file deletion happens here.
             bool successful = executeTask();
+            // The de-dupe set and any store it moved to disk are released whatever the outcome.
+            dedupeSet.Dispose();
             if (!successful)
                 return;
             GC.Collect();
