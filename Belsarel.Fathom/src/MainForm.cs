@@ -144,7 +144,7 @@ namespace Belsarel.Fathom
             {
                 return;
             }
-            Module newModule = moduleBox.SelectedIndex == 0 ? (Module)new Profiler() : new Cleanser();
+            Module newModule = moduleBox.SelectedIndex == 0 ? new Profiler() : new Cleanser();
             if (newModule.showInputDlg(this))
             {
                 startModule(newModule);

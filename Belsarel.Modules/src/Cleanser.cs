@@ -120,8 +120,6 @@ namespace Belsarel.Modules
 
         private bool executeTask()
         {
-            bool success = true;
-
             string rowData;
             List<string> rawCols;
             List<string> cleanCols;
@@ -209,9 +207,9 @@ namespace Belsarel.Modules
                     writer.WriteLine(rowData);
 
                     columnNames.Clear();
-                    for (int i2 = 0; i2 < rawCols.Count; i2++)
+                    for (int col = 0; col < rawCols.Count; col++)
                     {
-                        columnNames.Add(rawCols[i2]);
+                        columnNames.Add(rawCols[col]);
                     }
                 }
                 fileReader.Close();
@@ -221,16 +219,16 @@ namespace Belsarel.Modules
                 // Without a header, columns are named "Column 1", "Column 2" and so on from the
                 // format's element count.
                 columnNames.Clear();
-                for (int i2 = 0; i2 < fmt.NumElements; i2++)
+                for (int col = 0; col < fmt.NumElements; col++)
                 {
-                    columnNames.Add(string.Format("Column {0}", i2 + 1));
+                    columnNames.Add(string.Format("Column {0}", col + 1));
                 }
             }
             // A header with fewer fields than the format, or none in an empty file, leaves the
             // remaining columns named by number.
-            for (int i2 = columnNames.Count; i2 < fmt.NumElements; i2++)
+            for (int col = columnNames.Count; col < fmt.NumElements; col++)
             {
-                columnNames.Add(string.Format("Column {0}", i2 + 1));
+                columnNames.Add(string.Format("Column {0}", col + 1));
             }
 
             if (dedupingOption == DedupeOption.column)
@@ -242,7 +240,7 @@ namespace Belsarel.Modules
 
             for (int f = 0; f < inFiles.Length; f++)
             {
-                int goodFileRows = 0;
+                int fileRowCount = 0;
                 long recordSummaryId = 0;
                 FileInfo curLoadFile = inFiles[f];
                 fileReader = new StreamReader(curLoadFile.FullName);
@@ -266,7 +264,7 @@ namespace Belsarel.Modules
                     // header is recorded as 2.
                     recordSummaryId += 1;
                     // Counts every row read in this file, whatever its result.
-                    goodFileRows += 1;
+                    fileRowCount += 1;
                     nRead += 1;
                     nReadWithHeaders += 1;
                     FileSummary fileSummary = fileSummaries[f];
@@ -318,7 +316,7 @@ namespace Belsarel.Modules
                     }
 
                     if (comm.updateProgress)
-                        comm.progress = ((double)nCurBytes + (double)fileReader.BaseStream.Position) / (double)nRawBytes * 100.0;
+                        comm.progress = ((double)nCurBytes + fileReader.BaseStream.Position) / nRawBytes * 100.0;
 
                     // The memory check runs only every 10,000 rows read and at most once per run;
                     // after the switch the de-dupe set keeps its contents but lives on disk.
@@ -338,8 +336,7 @@ namespace Belsarel.Modules
                         fileReader.Close();
                         deleteTempFiles();
                         GC.Collect();
-                        success = false;
-                        return success;
+                        return false;
                     }
                 }
 
@@ -442,7 +439,7 @@ namespace Belsarel.Modules
 
                 for (int j = 0; j < fmt.NumElements; j++)
                 {
-                    ICDEStatistics cds = (ICDEStatistics)stats[j];
+                    ICDEStatistics cds = stats[j];
                     xw.WriteStartElement("cde"); // <cde>
                     xw.WriteAttributeString("type", cds.Name);
                     xw.WriteAttributeString("ndx", j.ToString());
@@ -480,7 +477,7 @@ namespace Belsarel.Modules
 
             reportXml = sb.ToString();
 
-            return success;
+            return true;
         }
 
         /// <summary>
@@ -494,27 +491,27 @@ namespace Belsarel.Modules
 
             if (dedupingOption == DedupeOption.column || dedupingOption == DedupeOption.record)
             {
-                string prefix = "";
+                string key = "";
 
                 if (dedupingOption == DedupeOption.column)
                 {
                     // Column matching trims the raw value first, so values differing only in
                     // leading or trailing spaces count as the same key.
-                    prefix = rawCols[dedupingColumnNumber].Trim().ToString();
+                    key = rawCols[dedupingColumnNumber].Trim();
                 }
                 else if (dedupingOption == DedupeOption.record)
                 {
                     // Whole-record matching keys on the raw line itself.
-                    prefix = line;
+                    key = line;
                 }
 
-                if (dedupeSet.Contains(prefix))
+                if (dedupeSet.Contains(key))
                 {
                     answer = true;
                 }
                 else
                 {
-                    dedupeSet.Add(prefix);
+                    dedupeSet.Add(key);
                 }
             }
 

@@ -20,23 +20,23 @@ namespace Belsarel.Modules
     internal class CleanserInputDlg : ModuleInputDlg
     {
         private IContainer components;
-        private TextBox fileFN;
-        private ComboBox delimNI;
-        private ComboBox qualifierNI;
+        private TextBox tb_file;
+        private ComboBox cb_delimiter;
+        private ComboBox cb_qualifier;
         private Label label3;
         private Label label2;
         private Label label1;
         private Button buttonFileSelect;
         private CheckBox checkBox_allFilesInDir;
         private Label label4;
-        private ComboBox dedupeOption;
+        private ComboBox cb_dedupeOption;
         private Label label5;
         private GroupBox groupBox1;
         private NumericUpDown numeric_deDupeColNo;
         private Label label6;
         private string outputPath;
-        private Token outputFieldDelimiterNI;
-        private Token outputTextQualifierNI;
+        private Token outputFieldDelimiter;
+        private Token outputTextQualifier;
         private bool allFilesInDir;
         private DedupeOption dedupingOption;
         private int dedupeColNo;
@@ -54,16 +54,16 @@ namespace Belsarel.Modules
 
         private void InitializeComponent()
         {
-            this.fileFN = new TextBox();
-            this.delimNI = new ComboBox();
-            this.qualifierNI = new ComboBox();
+            this.tb_file = new TextBox();
+            this.cb_delimiter = new ComboBox();
+            this.cb_qualifier = new ComboBox();
             this.label3 = new Label();
             this.label2 = new Label();
             this.label1 = new Label();
             this.buttonFileSelect = new Button();
             this.checkBox_allFilesInDir = new CheckBox();
             this.label4 = new Label();
-            this.dedupeOption = new ComboBox();
+            this.cb_dedupeOption = new ComboBox();
             this.label5 = new Label();
             this.groupBox1 = new GroupBox();
             this.numeric_deDupeColNo = new NumericUpDown();
@@ -82,29 +82,29 @@ namespace Belsarel.Modules
             this.bOK.Location = new System.Drawing.Point(298, 327);
             this.bOK.Click += new System.EventHandler(this.bOK_Click);
             // 
-            // fileFN
+            // tb_file
             // 
-            this.fileFN.Location = new System.Drawing.Point(80, 22);
-            this.fileFN.Name = "tb_file";
-            this.fileFN.ReadOnly = true;
-            this.fileFN.Size = new System.Drawing.Size(228, 20);
-            this.fileFN.TabIndex = 11;
+            this.tb_file.Location = new System.Drawing.Point(80, 22);
+            this.tb_file.Name = "tb_file";
+            this.tb_file.ReadOnly = true;
+            this.tb_file.Size = new System.Drawing.Size(228, 20);
+            this.tb_file.TabIndex = 11;
             // 
-            // delimNI
+            // cb_delimiter
             // 
-            this.delimNI.FormattingEnabled = true;
-            this.delimNI.Location = new System.Drawing.Point(80, 49);
-            this.delimNI.Name = "cb_delimiter";
-            this.delimNI.Size = new System.Drawing.Size(100, 21);
-            this.delimNI.TabIndex = 16;
+            this.cb_delimiter.FormattingEnabled = true;
+            this.cb_delimiter.Location = new System.Drawing.Point(80, 49);
+            this.cb_delimiter.Name = "cb_delimiter";
+            this.cb_delimiter.Size = new System.Drawing.Size(100, 21);
+            this.cb_delimiter.TabIndex = 16;
             // 
-            // qualifierNI
+            // cb_qualifier
             // 
-            this.qualifierNI.FormattingEnabled = true;
-            this.qualifierNI.Location = new System.Drawing.Point(80, 77);
-            this.qualifierNI.Name = "cb_qualifier";
-            this.qualifierNI.Size = new System.Drawing.Size(100, 21);
-            this.qualifierNI.TabIndex = 17;
+            this.cb_qualifier.FormattingEnabled = true;
+            this.cb_qualifier.Location = new System.Drawing.Point(80, 77);
+            this.cb_qualifier.Name = "cb_qualifier";
+            this.cb_qualifier.Size = new System.Drawing.Size(100, 21);
+            this.cb_qualifier.TabIndex = 17;
             // 
             // label3
             // 
@@ -163,14 +163,14 @@ namespace Belsarel.Modules
             this.label4.TabIndex = 21;
             this.label4.Text = "*The format of the chosen file will be used as the template for the others.";
             // 
-            // dedupeOption
+            // cb_dedupeOption
             //
-            this.dedupeOption.FormattingEnabled = true;
-            this.dedupeOption.Location = new System.Drawing.Point(81, 39);
-            this.dedupeOption.Name = "cb_dedupeOption";
-            this.dedupeOption.Size = new System.Drawing.Size(114, 21);
-            this.dedupeOption.TabIndex = 22;
-            this.dedupeOption.SelectedIndexChanged += new System.EventHandler(this.dedupeOption_SelectedIndexChanged);
+            this.cb_dedupeOption.FormattingEnabled = true;
+            this.cb_dedupeOption.Location = new System.Drawing.Point(81, 39);
+            this.cb_dedupeOption.Name = "cb_dedupeOption";
+            this.cb_dedupeOption.Size = new System.Drawing.Size(114, 21);
+            this.cb_dedupeOption.TabIndex = 22;
+            this.cb_dedupeOption.SelectedIndexChanged += new System.EventHandler(this.dedupeOption_SelectedIndexChanged);
             // 
             // label5
             // 
@@ -184,7 +184,7 @@ namespace Belsarel.Modules
             // groupBox1
             // 
             this.groupBox1.Controls.Add(this.numeric_deDupeColNo);
-            this.groupBox1.Controls.Add(this.dedupeOption);
+            this.groupBox1.Controls.Add(this.cb_dedupeOption);
             this.groupBox1.Controls.Add(this.label6);
             this.groupBox1.Controls.Add(this.label5);
             this.groupBox1.Location = new System.Drawing.Point(12, 117);
@@ -225,29 +225,29 @@ namespace Belsarel.Modules
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(386, 362);
-            this.Controls.Add(this.fileFN);
+            this.Controls.Add(this.tb_file);
             this.Controls.Add(this.label4);
-            this.Controls.Add(this.delimNI);
+            this.Controls.Add(this.cb_delimiter);
             this.Controls.Add(this.checkBox_allFilesInDir);
             this.Controls.Add(this.groupBox1);
-            this.Controls.Add(this.qualifierNI);
+            this.Controls.Add(this.cb_qualifier);
             this.Controls.Add(this.label3);
             this.Controls.Add(this.label2);
             this.Controls.Add(this.label1);
             this.Controls.Add(this.buttonFileSelect);
             this.Name = "CleanserInputDlg";
             this.Text = "Output File";
-            this.Load += new System.EventHandler(this.Form5_Load);
+            this.Load += new System.EventHandler(this.CleanserInputDlg_Load);
             this.Controls.SetChildIndex(this.buttonFileSelect, 0);
             this.Controls.SetChildIndex(this.label1, 0);
             this.Controls.SetChildIndex(this.label2, 0);
             this.Controls.SetChildIndex(this.label3, 0);
-            this.Controls.SetChildIndex(this.qualifierNI, 0);
+            this.Controls.SetChildIndex(this.cb_qualifier, 0);
             this.Controls.SetChildIndex(this.groupBox1, 0);
             this.Controls.SetChildIndex(this.checkBox_allFilesInDir, 0);
-            this.Controls.SetChildIndex(this.delimNI, 0);
+            this.Controls.SetChildIndex(this.cb_delimiter, 0);
             this.Controls.SetChildIndex(this.label4, 0);
-            this.Controls.SetChildIndex(this.fileFN, 0);
+            this.Controls.SetChildIndex(this.tb_file, 0);
             this.Controls.SetChildIndex(this.bOK, 0);
             this.Controls.SetChildIndex(this.bCancel, 0);
             this.groupBox1.ResumeLayout(false);
@@ -265,37 +265,37 @@ namespace Belsarel.Modules
             // other user of these settings.
             settings = Settings.Default;
             toolTip1 = new ToolTip();
-            this.fileFN.ReadOnly = true;
-            this.fileFN.BackColor = System.Drawing.Color.White;
+            this.tb_file.ReadOnly = true;
+            this.tb_file.BackColor = System.Drawing.Color.White;
         }
 
-        private void Form5_Load(object sender, EventArgs e)
+        private void CleanserInputDlg_Load(object sender, EventArgs e)
         {
             // Items are added on Load rather than in the constructor, so this list exists only
             // after the form is shown.
-            this.delimNI.Items.AddRange(TokenFactory.getFieldDelimiters());
-            this.qualifierNI.Items.AddRange(TokenFactory.getTextQualifiers());
+            this.cb_delimiter.Items.AddRange(TokenFactory.getFieldDelimiters());
+            this.cb_qualifier.Items.AddRange(TokenFactory.getTextQualifiers());
             // Index 0 is a fallback; the saved token chosen below replaces it when it matches an
             // item, otherwise index 0 is kept (Mono clears the selection, so it is set again).
-            delimNI.SelectedIndex = 0;
-            qualifierNI.SelectedIndex = 0;
+            cb_delimiter.SelectedIndex = 0;
+            cb_qualifier.SelectedIndex = 0;
             outputPath = settings.cleanser_outputFilename;
-            fileFN.Text = System.IO.Path.GetFileName(outputPath);
-            this.fileFN.BackColor = System.Drawing.Color.White;
-            toolTip1.SetToolTip(fileFN, outputPath);
+            tb_file.Text = System.IO.Path.GetFileName(outputPath);
+            this.tb_file.BackColor = System.Drawing.Color.White;
+            toolTip1.SetToolTip(tb_file, outputPath);
             // Selecting by object only works if Token equality matches a token rebuilt from its
             // xml text against the one in the list.
-            delimNI.SelectedItem = TokenFactory.fromXml(settings.cleanser_outputFieldDelimiter);
-            qualifierNI.SelectedItem = TokenFactory.fromXml(settings.cleanser_outputTextQualifier);
-            if (delimNI.SelectedIndex < 0) delimNI.SelectedIndex = 0;
-            if (qualifierNI.SelectedIndex < 0) qualifierNI.SelectedIndex = 0;
+            cb_delimiter.SelectedItem = TokenFactory.fromXml(settings.cleanser_outputFieldDelimiter);
+            cb_qualifier.SelectedItem = TokenFactory.fromXml(settings.cleanser_outputTextQualifier);
+            if (cb_delimiter.SelectedIndex < 0) cb_delimiter.SelectedIndex = 0;
+            if (cb_qualifier.SelectedIndex < 0) cb_qualifier.SelectedIndex = 0;
 
             // The three dedupe options must be added before SelectedIndex is set, because that
             // triggers the change handler, which casts SelectedItem.
-            dedupeOption.Items.Add(DedupeOption.none);
-            dedupeOption.Items.Add(DedupeOption.column);
-            dedupeOption.Items.Add(DedupeOption.record);
-            dedupeOption.SelectedIndex = 0;
+            cb_dedupeOption.Items.Add(DedupeOption.none);
+            cb_dedupeOption.Items.Add(DedupeOption.column);
+            cb_dedupeOption.Items.Add(DedupeOption.record);
+            cb_dedupeOption.SelectedIndex = 0;
             // The column number only applies to column dedupe; the index-changed handler keeps
             // this in step afterwards.
             numeric_deDupeColNo.Enabled = false;
@@ -309,8 +309,8 @@ namespace Belsarel.Modules
                 if (saveFileDialog.ShowDialog() == DialogResult.OK)
                 {
                     outputPath = saveFileDialog.FileName;
-                    fileFN.Text = System.IO.Path.GetFileName(outputPath);
-                    toolTip1.SetToolTip(fileFN, outputPath);
+                    tb_file.Text = System.IO.Path.GetFileName(outputPath);
+                    toolTip1.SetToolTip(tb_file, outputPath);
                 }
             }
         }
@@ -325,7 +325,7 @@ namespace Belsarel.Modules
         {
             // Only the shown name is checked; outputPath is what is returned and saved, and it
             // comes from settings or the save dialog.
-            if (fileFN.Text.Length == 0)
+            if (tb_file.Text.Length == 0)
             {
                 MessageBox.Show("Please specify an output file.");
                 return;
@@ -334,17 +334,17 @@ namespace Belsarel.Modules
 
             // These fields are only set on OK, so getParams before a successful OK reads null
             // tokens and throws.
-            outputFieldDelimiterNI = tokenOf(delimNI);
-            outputTextQualifierNI = tokenOf(qualifierNI);
+            outputFieldDelimiter = tokenOf(cb_delimiter);
+            outputTextQualifier = tokenOf(cb_qualifier);
             allFilesInDir = checkBox_allFilesInDir.Checked;
-            dedupingOption = (DedupeOption)dedupeOption.SelectedItem;
+            dedupingOption = (DedupeOption)cb_dedupeOption.SelectedItem;
             // The control shows the column 1-based (its minimum is 1); the Cleanser takes it
             // zero-based.
             dedupeColNo = (int)numeric_deDupeColNo.Value - 1;
 
             settings.cleanser_outputFilename = outputPath;
-            settings.cleanser_outputFieldDelimiter = outputFieldDelimiterNI.xml;
-            settings.cleanser_outputTextQualifier = outputTextQualifierNI.xml;
+            settings.cleanser_outputFieldDelimiter = outputFieldDelimiter.xml;
+            settings.cleanser_outputTextQualifier = outputTextQualifier.xml;
             // Only output path, delimiter and qualifier are persisted; dedupe and merge choices
             // reset on each Load.
             settings.Save();
@@ -366,8 +366,8 @@ namespace Belsarel.Modules
         {
             var moduleParams = new System.Collections.Generic.Dictionary<String, Object>();
             moduleParams.Add("outputFile", outputPath);
-            moduleParams.Add("outputFieldDelimiter", outputFieldDelimiterNI.xml);
-            moduleParams.Add("outputTextQualifier", outputTextQualifierNI.xml);
+            moduleParams.Add("outputFieldDelimiter", outputFieldDelimiter.xml);
+            moduleParams.Add("outputTextQualifier", outputTextQualifier.xml);
             moduleParams.Add("allFilesInDir", allFilesInDir);
             // The enum is passed as its name, not as the value.
             moduleParams.Add("dedupingOption", dedupingOption.ToString());
@@ -378,7 +378,7 @@ namespace Belsarel.Modules
 
         private void dedupeOption_SelectedIndexChanged(object sender, EventArgs e)
         {
-            if ((DedupeOption)dedupeOption.SelectedItem == DedupeOption.column)
+            if ((DedupeOption)cb_dedupeOption.SelectedItem == DedupeOption.column)
             {
                 numeric_deDupeColNo.Enabled = true;
             }

@@ -54,12 +54,12 @@ namespace Belsarel.Modules
 
         // State
         private List<int> mFieldDuplicateCountList;
-        private int mNumRowsToPreview;
+        private int mNumCharsToPreview;
         private int mHeaderRowsToSkip;
         private int mExampleValueCount;
         private int mExampleDisplayCount;
-        private int mMaxPreviewWidth;
-        private int mMaxFieldWidth;
+        private int mMaxFieldNameWidth;
+        private int mMaxRowsToProfile;
         private bool mProfileAllFilesInDir;
         private bool mSwitchedToDisk;
         private string mInputFilename;
@@ -80,14 +80,14 @@ namespace Belsarel.Modules
             mFieldDuplicateCountList = new List<int>();
 
             // Primitive types.
-            mNumRowsToPreview = 10000; // How many characters to examine to see if we can parse the file.
+            mNumCharsToPreview = 10000; // How many characters to examine to see if we can parse the file.
             // This is also passed to testFormat as the number of leading rows to skip during
             // format validation.
             mHeaderRowsToSkip = 2; // Attempts to skip headers, but make sure some amount of fields exist.
             mExampleValueCount = 10; // Number of distinct values to collect for each field.
             mExampleDisplayCount = 5; // Number of example values to show for each field.
-            mMaxPreviewWidth = 10;
-            mMaxFieldWidth = int.MaxValue;
+            mMaxFieldNameWidth = 10;
+            mMaxRowsToProfile = int.MaxValue;
             mProfileAllFilesInDir = false;
             mSwitchedToDisk = false;
 
@@ -119,10 +119,9 @@ namespace Belsarel.Modules
         public override void mapInputs()
         {
             mInputFilename = (string) getInput("inputFile");
-            // The "maxRowsToProfile" input lands in mMaxFieldWidth. It caps the data lines read
-            // per file, and int.MaxValue means no cap. Both the early break and the progress
-            // formula depend on that sentinel.
-            mMaxFieldWidth = (int) getInput("maxRowsToProfile");
+            // It caps the data lines read per file, and int.MaxValue means no cap. Both the early
+            // break and the progress formula depend on that sentinel.
+            mMaxRowsToProfile = (int) getInput("maxRowsToProfile");
             mProfileAllFilesInDir = (bool) getInput("allFilesInDir");
             mTrackDistinctFields = (bool) getInput("trackDistinctFields");
             mTrackDistinctRecords = (bool) getInput("trackDistinctRecords");
@@ -161,7 +160,7 @@ namespace Belsarel.Modules
             if (!reportProfilingOptions()) { return; }
 
             /* 1. Test the RecordSplitter functions.
-             * This method attempts to read the first N characters (mNumRowsToPreview) from mInputFilename
+             * This method attempts to read the first N characters (mNumCharsToPreview) from mInputFilename
              * and to interpret them using the custom record splitter.
              *
              */
@@ -207,12 +206,12 @@ namespace Belsarel.Modules
             bool result = true;
 
             // Grab some of the file for parsing
-            char[] fileBuffer = new char[mNumRowsToPreview];
+            char[] fileBuffer = new char[mNumCharsToPreview];
             using (StreamReader sr = new StreamReader(mInputFilename))
             {
-                // At most mNumRowsToPreview characters are read. A shorter file leaves the rest of
+                // At most mNumCharsToPreview characters are read. A shorter file leaves the rest of
                 // the buffer as '\0' characters, which are still passed to testFormat.
-                sr.Read(fileBuffer, 0, mNumRowsToPreview);
+                sr.Read(fileBuffer, 0, mNumCharsToPreview);
                 sr.Close();
                 result = FileParser.testFormat(new string(fileBuffer),
                     mFormat.FieldDelimiter, mFormat.TextQualifier, mHeaderRowsToSkip);
@@ -271,10 +270,10 @@ namespace Belsarel.Modules
             // Determine the longest field name/label (for pretty-print later).
             foreach(string fieldName in mFieldNames)
             {
-                // The name column is at least 10 characters wide, because mMaxPreviewWidth starts
+                // The name column is at least 10 characters wide, because mMaxFieldNameWidth starts
                 // at 10, and grows to fit the longest field name.
-                if (fieldName.Length > mMaxPreviewWidth)
-                { mMaxPreviewWidth = fieldName.Length; }
+                if (fieldName.Length > mMaxFieldNameWidth)
+                { mMaxFieldNameWidth = fieldName.Length; }
             }
 
             // Report
@@ -312,7 +311,7 @@ namespace Belsarel.Modules
             long fileSizeAccumulator = 0;
             long dupRecordCount = 0;
             // Wall-clock start time, used for the throughput figure.
-            DateTime millisStart = DateTime.Now;
+            DateTime startTime = DateTime.Now;
             List<FileSummary> fileSummaries = new List<FileSummary>();
 
             FileInfo loneParentFile = new FileInfo(mInputFilename);
@@ -340,7 +339,7 @@ namespace Belsarel.Modules
             {
                 FileInfo file = files[fileIndex];
                 // This relies on fileSummaries having one entry per file, at the same index.
-                FileSummary fi = fileSummaries[fileIndex];
+                FileSummary fileSummary = fileSummaries[fileIndex];
 
                 // Give each file its own access. We need these to stop when they are bored rather
                 // than have the profiler try to stop them, so each file has its own extractor.
@@ -362,12 +361,12 @@ namespace Belsarel.Modules
                     }
 
                     List<string> vals; // Place to store the splitter's results.
-                    List<string> attrs; // Place to store the splitter's results.
+                    List<string> stdVals; // Place to store the splitter's results.
 
                     while ((record = extractor.ReadLine()) != null)
                     {
                         // 1. Process and attempt to parse the record.
-                        ReadResult result = mFormat.processLine(record, out vals, out attrs);
+                        ReadResult result = mFormat.processLine(record, out vals, out stdVals);
                         // Field statistics are updated only for lines that parsed successfully.
                         // Error and empty lines never reach the per-field counts.
                         if (result == ReadResult.OK)
@@ -380,31 +379,31 @@ namespace Belsarel.Modules
                         // Add record to valid count/examples if required...
                         if (result == ReadResult.OK)
                         {
-                            fi.goodRecordCount++;
-                            if (fi.goodRecordsExamples.Count < mExampleValueCount)
+                            fileSummary.goodRecordCount++;
+                            if (fileSummary.goodRecordsExamples.Count < mExampleValueCount)
                             {
                                 // Example numbers are line numbers within the file, and they
                                 // include the header line when there is one.
-                                fi.goodRecordsExamples.Add(string.Format("{0}", recordCount));
+                                fileSummary.goodRecordsExamples.Add(string.Format("{0}", recordCount));
                             }
 
                             // 2. Update the StatWrappers representing each field.
                             for (int i = 0; i < vals.Count; i++)
                             {
-                                string report = vals[i];
+                                string value = vals[i];
                                 // Distinct counts and value examples use the trimmed value. The
                                 // invalid-value example below keeps the untrimmed text.
-                                updateFieldValues(report.Trim(), i);
+                                updateFieldValues(value.Trim(), i);
 
                                 // The element state is read after processLine and reflects this
                                 // line's value for field i. That is why the check must stay inside
                                 // the same iteration.
-                                if ((mFormat.getElement(i)).State == CDEState.invalid)
+                                if (mFormat.getElement(i).State == CDEState.invalid)
                                 {
                                     // Add this invalid value as an example...
-                                    if ((!mInvalidValueExampleList[i].Contains(report)) &&
+                                    if ((!mInvalidValueExampleList[i].Contains(value)) &&
                                         (mInvalidValueExampleList[i].Count < mExampleValueCount))
-                                    { mInvalidValueExampleList[i].Add(report); }
+                                    { mInvalidValueExampleList[i].Add(value); }
                                 }
                             }
 
@@ -433,31 +432,31 @@ namespace Belsarel.Modules
                         }
                         else if (result == ReadResult.BAD)
                         {
-                            fi.badRecordCount++;
-                            if (fi.badRecordsExamples.Count < mExampleValueCount)
+                            fileSummary.badRecordCount++;
+                            if (fileSummary.badRecordsExamples.Count < mExampleValueCount)
                             {
-                                fi.badRecordsExamples.Add(string.Format("{0}", recordCount));
+                                fileSummary.badRecordsExamples.Add(string.Format("{0}", recordCount));
                             }
                         }
                         else if (result == ReadResult.EMPTY)
                         {
-                            fi.emptyRecordCount++;
-                            if (fi.emptyRecordsExamples.Count < mExampleValueCount)
+                            fileSummary.emptyRecordCount++;
+                            if (fileSummary.emptyRecordsExamples.Count < mExampleValueCount)
                             {
-                                fi.emptyRecordsExamples.Add(string.Format("{0}", recordCount));
+                                fileSummary.emptyRecordsExamples.Add(string.Format("{0}", recordCount));
                             }
                         }
 
                         // 4. Report/track progress!
                         if (comm.updateProgress)
                         {
-                            if (mMaxFieldWidth < int.MaxValue)
+                            if (mMaxRowsToProfile < int.MaxValue)
                             {
                                 // With a row cap, progress counts rows against cap × file count.
                                 // For example, a cap of 1,000 over 3 files gives 3,000, so 1,500
                                 // rows profiled shows 50%. Files shorter than the cap leave the
                                 // figure below 100% at the end.
-                                comm.progress = ((double)rowsProfiled / ((double)mMaxFieldWidth * files.Length)) * 100.0;
+                                comm.progress = (rowsProfiled / ((double)mMaxRowsToProfile * files.Length)) * 100.0;
                             }
                             else
                             {
@@ -465,13 +464,13 @@ namespace Belsarel.Modules
                                 // bytes plus the current stream position over the total size of
                                 // all files. The position reflects the reader's buffering, so it
                                 // can run ahead of the line actually parsed.
-                                comm.progress = (((double)fileSizeAccumulator + (double)extractor.BaseStream.Position) /
-                                    (double)totalFileSize) * 100.0;
+                                comm.progress = (((double)fileSizeAccumulator + extractor.BaseStream.Position) /
+                                    totalFileSize) * 100.0;
                             }
                         }
 
                         // Stop profiling after the max record count!
-                        if (dataRecordCount == mMaxFieldWidth) { break; }
+                        if (dataRecordCount == mMaxRowsToProfile) { break; }
 
                         // If memory is running low, switch to disk-based hybrids.
                         if (!mSwitchedToDisk && rowsRead % 10000 == 0 && (System.GC.GetTotalMemory(false) > long.Parse(Settings.Default.maxMemory)))
@@ -572,7 +571,7 @@ namespace Belsarel.Modules
             string scanReportStr = "{0,width} : {1,-13}{2,-13}{3,-13:#,0}{4,-13:#,0}{5,-13:#,0}{6}";
             // "width" is swapped for the numeric column width before use, for example "{0,14}".
             // The string is not a valid format until this replacement is done.
-            scanReportStr = scanReportStr.Replace("width", mMaxPreviewWidth.ToString());
+            scanReportStr = scanReportStr.Replace("width", mMaxFieldNameWidth.ToString());
 
             comm.output(string.Format(scanReportStr, "FIELD", "DISTINCT", "DUPLICATE", "GOOD", "EMPTY", "INVALID", "EXAMPLE VALUES"));
 
@@ -611,7 +610,7 @@ namespace Belsarel.Modules
             if (mTrackDistinctFields)
             {
                 string dupReportStr = "{0,width} : {1,-13:#,0}{2}";
-                dupReportStr = dupReportStr.Replace("width", mMaxPreviewWidth.ToString());
+                dupReportStr = dupReportStr.Replace("width", mMaxFieldNameWidth.ToString());
 
                 comm.output("\n");
                 comm.output("DUPLICATES:\n");
@@ -636,7 +635,7 @@ namespace Belsarel.Modules
 
             // Report the invalid values of each field
             string invalidReportStr = "{0,width} : {1,-13:#,0}{2}";
-            invalidReportStr = invalidReportStr.Replace("width", mMaxPreviewWidth.ToString());
+            invalidReportStr = invalidReportStr.Replace("width", mMaxFieldNameWidth.ToString());
 
             comm.output("\n");
             comm.output("INVALID VALUES:\n");
@@ -681,13 +680,13 @@ namespace Belsarel.Modules
             
 
             // Output performance
-            double totalMillis = (DateTime.Now - millisStart).TotalSeconds;
+            double totalSeconds = (DateTime.Now - startTime).TotalSeconds;
 
             comm.output("\n");
             comm.output("PERFORMANCE:");
             comm.output(string.Format("{0,-30}{1}", "Data profiled:", Misc.formatFileSize(fileSizeAccumulator)));
             comm.output(string.Format("{0,-30}{1:#,0.00} MB/sec", "Speed:",
-                ((double)fileSizeAccumulator / (double)Constants.MB) / totalMillis));
+                ((double)fileSizeAccumulator / Constants.MB) / totalSeconds));
 
             mDistinctValues.Dispose();
             mDuplicateRecordPairs.Dispose();

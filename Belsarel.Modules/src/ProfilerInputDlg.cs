@@ -34,7 +34,7 @@ namespace Belsarel.Modules
             this.InitializeComponent();
         }
 
-        private void Form3_Load(object sender, EventArgs e)
+        private void ProfilerInputDlg_Load(object sender, EventArgs e)
         {
             tb_maxRows.Text = "1000";
             radioFull.Checked = true;
@@ -50,7 +50,7 @@ namespace Belsarel.Modules
         /// Both radio buttons share this handler, so it runs twice per switch; it reads the current
         /// state rather than the sender.
         /// </summary>
-        private void Form3GUI_CheckedChanged(object sender, EventArgs e)
+        private void radio_CheckedChanged(object sender, EventArgs e)
         {
             if (radioPartial.Checked)
             {
@@ -172,7 +172,7 @@ namespace Belsarel.Modules
             this.radioFull.TabStop = true;
             this.radioFull.Text = "All";
             this.radioFull.UseVisualStyleBackColor = true;
-            this.radioFull.CheckedChanged += new System.EventHandler(this.Form3GUI_CheckedChanged);
+            this.radioFull.CheckedChanged += new System.EventHandler(this.radio_CheckedChanged);
             // 
             // radioPartial
             // 
@@ -184,7 +184,7 @@ namespace Belsarel.Modules
             this.radioPartial.TabStop = true;
             this.radioPartial.Text = "Max:";
             this.radioPartial.UseVisualStyleBackColor = true;
-            this.radioPartial.CheckedChanged += new System.EventHandler(this.Form3GUI_CheckedChanged);
+            this.radioPartial.CheckedChanged += new System.EventHandler(this.radio_CheckedChanged);
             // 
             // tb_maxRows
             // 
@@ -270,7 +270,7 @@ namespace Belsarel.Modules
             this.Controls.Add(this.checkBox_allFilesInDir);
             this.Name = "ProfilerInputDlg";
             this.Text = "Profiler";
-            this.Load += new System.EventHandler(this.Form3_Load);
+            this.Load += new System.EventHandler(this.ProfilerInputDlg_Load);
             this.Controls.SetChildIndex(this.bOK, 0);
             this.Controls.SetChildIndex(this.bCancel, 0);
             this.Controls.SetChildIndex(this.checkBox_allFilesInDir, 0);

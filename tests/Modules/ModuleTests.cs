@@ -342,9 +342,9 @@ namespace Belsarel.Tests.Modules
             dlg = new CleanserInputDlg();
             dlg.Show();
             Application.DoEvents();
-            Ui.Get<ComboBox>(dlg, "delimNI").SelectedItem = TokenFactory.getFieldDelimiters().First(t => t.xml == "pipe");
-            Ui.Get<ComboBox>(dlg, "qualifierNI").SelectedItem = TokenFactory.getTextQualifiers().First(t => t.xml == "single-quote");
-            Ui.Get<ComboBox>(dlg, "dedupeOption").SelectedItem = Cleanser.DedupeOption.column;
+            Ui.Get<ComboBox>(dlg, "cb_delimiter").SelectedItem = TokenFactory.getFieldDelimiters().First(t => t.xml == "pipe");
+            Ui.Get<ComboBox>(dlg, "cb_qualifier").SelectedItem = TokenFactory.getTextQualifiers().First(t => t.xml == "single-quote");
+            Ui.Get<ComboBox>(dlg, "cb_dedupeOption").SelectedItem = Cleanser.DedupeOption.column;
             Ui.Get<NumericUpDown>(dlg, "numeric_deDupeColNo").Value = 1;
             Ui.Get<Button>(dlg, "bOK").PerformClick();
             Assert.Equal(DialogResult.OK, dlg.DialogResult);
@@ -360,8 +360,8 @@ namespace Belsarel.Tests.Modules
             dlg = new CleanserInputDlg();
             dlg.Show();
             Application.DoEvents();
-            Ui.Get<ComboBox>(dlg, "delimNI").Text = "#";
-            Ui.Get<ComboBox>(dlg, "qualifierNI").Text = "~";
+            Ui.Get<ComboBox>(dlg, "cb_delimiter").Text = "#";
+            Ui.Get<ComboBox>(dlg, "cb_qualifier").Text = "~";
             Ui.Get<Button>(dlg, "bOK").PerformClick();
             Assert.Equal(DialogResult.OK, dlg.DialogResult);
             Assert.Equal("#", dlg.getParams()["outputFieldDelimiter"]);
