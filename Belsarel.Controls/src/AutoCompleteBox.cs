@@ -9,14 +9,14 @@ namespace Belsarel.Controls
         public delegate void lostFocus(AutoCompleteBox autoCompleteBox, EventArgs e);
         public event itemChanged itemValueChanged;
         public event lostFocus leaveFocus;
-        public int scrollTimer = 200;
+        public int maxListHeight = 200;
         private System.ComponentModel.IContainer components;
         private SubTextBox input;
         private Panel panel;
         private ListBox lb;
         private bool dynamic = true;
-        private Color BackColor1 = Color.FromArgb(80, 100, 160);
-        private Color ForeColor1 = Color.FromArgb(255, 255, 255);
+        private Color boxBackColor = Color.FromArgb(80, 100, 160);
+        private Color boxForeColor = Color.FromArgb(255, 255, 255);
         private object setval;
         private object[] dataSource;
         private object value;
@@ -39,7 +39,7 @@ namespace Belsarel.Controls
             this.input.Size = new System.Drawing.Size(148, 20);
             this.input.TabIndex = 0;
             this.input.TextChanged += new System.EventHandler(this.input_TextChange);
-            this.input.KeyDown += new System.Windows.Forms.KeyEventHandler(this.input_onKeyPress);
+            this.input.KeyDown += new System.Windows.Forms.KeyEventHandler(this.input_KeyDown);
             //
             // panel
             //
@@ -154,18 +154,17 @@ namespace Belsarel.Controls
                 lb = new ListBox
                 {
                     Parent = this,
-                    BackColor = BackColor1,
-                    ForeColor = ForeColor1,
+                    BackColor = boxBackColor,
+                    ForeColor = boxForeColor,
                     Width = input.Width,
                     Top = input.Bottom,
                     Left = input.Left
                 };
                 lb.Items.AddRange(results.ToArray());
-                // Height is the item height times the count plus 5, capped at scrollTimer. With
+                // Height is the item height times the count plus 5, capped at maxListHeight. With
                 // 13-pixel items and 4 matches that gives 57; with 20 matches 265 is cut to 200
                 // and the list scrolls.
-                var calculatedHeight = Math.Min((lb.GetItemHeight(0) * lb.Items.Count) + 5, this.scrollTimer);
-                lb.Height = calculatedHeight;
+                lb.Height = Math.Min((lb.GetItemHeight(0) * lb.Items.Count) + 5, this.maxListHeight);
                 // The control grows to hold the drop-down below the input, because the list is a
                 // child of this control.
                 Height = (lb.Height + input.Height);
@@ -220,7 +219,7 @@ namespace Belsarel.Controls
                 getMatchingItems();
         }
 
-        private void input_onKeyPress(object sender, KeyEventArgs ev)
+        private void input_KeyDown(object sender, KeyEventArgs ev)
         {
             if (ev.KeyCode == Keys.Down)
             {
@@ -294,8 +293,8 @@ namespace Belsarel.Controls
             // The input sits one pixel right of the white panel, so the panel shows as a left
             // edge; resize narrows the input by one for the same reason.
             input.Left = panel.Left + 1;
-            input.BackColor = BackColor1;
-            input.ForeColor = ForeColor1;
+            input.BackColor = boxBackColor;
+            input.ForeColor = boxForeColor;
             input.Margin = new Padding(0);
             input.BorderStyle = BorderStyle.FixedSingle;
         }

@@ -22,7 +22,7 @@ namespace Belsarel.Controls
         /// Backing field of numColumns; assign through the property so the marker boxes are
         /// rebuilt.
         /// </summary>
-        private int k;
+        private int numColumnsValue;
 
         
         public event middleItemChanged OnMiddleItemChanged;
@@ -32,14 +32,14 @@ namespace Belsarel.Controls
         private int controlDefaultWidth;
         private int numRows;
         private int mainClmDefaultWidth;        
-        private int twoTableSpacerClmWidth;
+        private int clmPaddingWidth;
         /// <summary>
         /// Cleared while widths are set in code, so that the shared ColumnWidthChanged handler does
         /// not react to its own changes.
         /// </summary>
         private bool gridsInitialized;
 
-        private int fiveSixMarginClmWidth;
+        private int maxHeaderClmWidth;
 
 
 
@@ -53,8 +53,8 @@ namespace Belsarel.Controls
             this.numRows = 20;
             this.controlDefaultWidth = 100;
             // Upper limit, in pixels, for a column width taken from its header text.
-            this.fiveSixMarginClmWidth = 250;
-            this.twoTableSpacerClmWidth = 10;
+            this.maxHeaderClmWidth = 250;
+            this.clmPaddingWidth = 10;
             this.middleEdit.SendToBack();
             this.middleEdit.Visible = false;
             this.topGrid.TabStop = false;
@@ -134,9 +134,9 @@ namespace Belsarel.Controls
                         {
                            SizeF dim = g.MeasureString(((DataTable)dgv.DataSource).Columns[i].ColumnName, this.topGrid.Font);
                            // Header width plus spacer, capped at the limit. A header measuring 180
-                           // gives 190, and one measuring 300 gives 250. Line 130 then raises
-                           // anything under 100 to 100.
-                           columnWidth[i] = Math.Max(columnWidth[i], Math.Min((int)dim.Width + twoTableSpacerClmWidth, fiveSixMarginClmWidth));
+                           // gives 190, and one measuring 300 gives 250. The loop below then
+                           // raises anything under 100 to 100.
+                           columnWidth[i] = Math.Max(columnWidth[i], Math.Min((int)dim.Width + clmPaddingWidth, maxHeaderClmWidth));
                         }
                     }
                 }
@@ -209,13 +209,13 @@ namespace Belsarel.Controls
         {
             get
             {
-                return k;
+                return numColumnsValue;
             }
 
             set
             {
                 // Every change rebuilds the boxes, which drops earlier items and selections.
-                k = value;
+                numColumnsValue = value;
                 setupMarkingControls();
             }
         }
@@ -228,7 +228,7 @@ namespace Belsarel.Controls
                 c.Dispose();
             }
             markersItems.Clear();
-            for (int i = 0; i < k; i++)
+            for (int i = 0; i < numColumnsValue; i++)
             {
                 AutoCompleteBox t = new AutoCompleteBox();
                 this.Controls.Add(t);

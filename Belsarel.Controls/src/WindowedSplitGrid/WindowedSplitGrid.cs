@@ -29,7 +29,7 @@ namespace Belsarel.Controls.WindowedSplitGrid {
 
         private int MAX_COL_DRAWING_WIDTH_PIXELS = 250;
         private int MIN_COL_DRAWING_WIDTH_PIXELS = 10;
-        private int MIN_COL_WIDTH_PIXELS = 25;
+        private int COL_HEADERS_HEIGHT_PIXELS = 25;
         List<AutoCompleteBox> acBoxes = new List<AutoCompleteBox>();
         List<TextBox> headerControls = new List<TextBox>();
 
@@ -108,11 +108,9 @@ namespace Belsarel.Controls.WindowedSplitGrid {
         public int visibleRows {
             get {
                 int rowHeight = top.RowTemplate.Height;
-                double numRows = ((double)top.ClientSize.Height) / ((double)rowHeight);
+                double numRows = (double)top.ClientSize.Height / rowHeight;
                 // Only rows that fit whole are counted, so the last line read is fully in view.
-                int roundedDown = (int)Math.Floor(numRows);
-
-                return roundedDown;
+                return (int)Math.Floor(numRows);
             }
         }
 
@@ -180,7 +178,7 @@ namespace Belsarel.Controls.WindowedSplitGrid {
             panel.BorderStyle = BorderStyle.None;
 
             top.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.DisableResizing;
-            top.ColumnHeadersHeight = MIN_COL_WIDTH_PIXELS;
+            top.ColumnHeadersHeight = COL_HEADERS_HEIGHT_PIXELS;
             top.EnableHeadersVisualStyles = false;
             top.ColumnHeadersDefaultCellStyle.ForeColor = Color.Blue;
 
@@ -461,7 +459,7 @@ namespace Belsarel.Controls.WindowedSplitGrid {
                 acBox.Left = headerLabel.Left;
                 // The popup height is set from the distance down to the bottom grid's lower edge,
                 // so a dropdown stays within the control.
-                acBox.scrollTimer = bottom.Bottom - acBox.Bottom;
+                acBox.maxListHeight = bottom.Bottom - acBox.Bottom;
 
                 left += acBox.viewWidth;
             }
@@ -473,8 +471,8 @@ namespace Belsarel.Controls.WindowedSplitGrid {
         /// <summary>
         /// Automatically sets controls to prevent scrollbars 
         /// </summary>
-        public void enableResizeHandler(bool x) {
-            if (x) {
+        public void enableResizeHandler(bool enable) {
+            if (enable) {
                 this.Resize += OnResized;
             } else {
                 this.Resize -= OnResized;
@@ -523,7 +521,7 @@ namespace Belsarel.Controls.WindowedSplitGrid {
             vScrollBottom.Height = bottom.Height;
 
             foreach (AutoCompleteBox acBox in acBoxes) {
-                acBox.scrollTimer = bottom.Bottom - acBox.Bottom;
+                acBox.maxListHeight = bottom.Bottom - acBox.Bottom;
             }
 
             if (reader != null) {
@@ -703,11 +701,11 @@ namespace Belsarel.Controls.WindowedSplitGrid {
         private void CheckRowForError() {
             for (int i = 0; i < top.Rows.Count; i++) {
                 for (int j = 0; j < top.Columns.Count; j++) {
-                    String toColor = top[j, i].Value.ToString();
+                    String raw = top[j, i].Value.ToString();
                     var res = bottom[j, i].Value.ToString();
                     // A failed conversion is an empty result for non-empty input. A new style copy
                     // per cell keeps the red to that cell.
-                    if (res == "" && toColor != "") {
+                    if (res == "" && raw != "") {
                         System.Windows.Forms.DataGridViewCellStyle style = new System.Windows.Forms.DataGridViewCellStyle(top[j, i].Style);
                         style.ForeColor = Color.Red;
                         top[j, i].Style = style;

@@ -28,10 +28,7 @@ namespace Belsarel.Controls.WindowedTextBox
                 // Line height is the font's line spacing; the count is the whole lines that fit
                 // above the horizontal scrollbar, so the last line read is in view. For example
                 // 312 px high, 17 px bar, 11 px lines gives 26.
-                int height = mTextBox.Font.Height;
-                int lineCount = (mTextBox.Height - SystemInformation.HorizontalScrollBarHeight) / height;
-
-                return lineCount;
+                return (mTextBox.Height - SystemInformation.HorizontalScrollBarHeight) / mTextBox.Font.Height;
             }
         }
 
@@ -124,9 +121,7 @@ namespace Belsarel.Controls.WindowedTextBox
         /// </summary>
         void _timer_Tick(object sender, EventArgs e)
         {
-            ScrollEventArgs ee = new ScrollEventArgs(ScrollEventType.EndScroll, vscrollbar.Value);
-
-		    vscrollbar_Scroll(vscrollbar, ee);
+		    vscrollbar_Scroll(vscrollbar, new ScrollEventArgs(ScrollEventType.EndScroll, vscrollbar.Value));
 	    }
 
         void vscrollbar_Scroll(object sender, ScrollEventArgs e)
@@ -178,8 +173,7 @@ namespace Belsarel.Controls.WindowedTextBox
                         _timer.Stop();
                         // The bar runs as a percentage of the file: value 25 on a 1,000,000 byte
                         // file seeks to byte 250,000.
-                        long temp = e.NewValue*_reader.filesize/100;
-                        _reader.setPos(temp);
+                        _reader.setPos(e.NewValue*_reader.filesize/100);
                         updateViewPort();
                     }
                     break;
