@@ -9,8 +9,8 @@ namespace Belsarel.Utilities
     {
         #region -- Statics -------------------------------------------
         private const int END_OF_FILE_POS = -1;
-        private const int DEFAULT_WINDOW_SIZE_IN_BLOCK_ = 1 * (1024 * 1024);
-        private const int DEFAULT_READER_BUFFER_SIZE = 1 * (1024 * 1024);
+        private const int DEFAULT_WINDOW_SIZE_IN_BLOCK_ = (int)Constants.MB;
+        private const int DEFAULT_READER_BUFFER_SIZE = (int)Constants.MB;
         #endregion -- Statics ----------------------------------------
 
         [Flags]
@@ -96,11 +96,9 @@ namespace Belsarel.Utilities
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private List<Line> _readWindow(Int64 pos)
         {
-            const int READER_BUFFER_SIZE = DEFAULT_READER_BUFFER_SIZE;
-
             var lines = new List<Line>();
             // A line can fill the whole window, one character a byte, and the end marker follows it.
-            char[] buf = new char[Math.Max(READER_BUFFER_SIZE, readSize_ + 1)];
+            char[] buf = new char[Math.Max(DEFAULT_READER_BUFFER_SIZE, readSize_ + 1)];
 
             Int64 line_pos = END_OF_FILE_POS;
 
@@ -209,8 +207,7 @@ namespace Belsarel.Utilities
         private int calculateFirstVisibleLineNdx(int lnStart, List<Line> _lines, int visibleLines)
         {
             int bottomSpace = Math.Max(visibleLines - (_lines.Count - lnStart), 0);
-            int tmp = lnStart;
-            lnStart -= Math.Min(bottomSpace, tmp);     // remaining empty lines at end
+            lnStart -= Math.Min(bottomSpace, lnStart);     // remaining empty lines at end
 
             return (lnStart);
         }

@@ -28,7 +28,7 @@ namespace Elements
         public DateTime? MaxDateTime { get; private set; }
         public object tag { get; set; }
 
-        public double? Mean { get { return numValues == 0 ? (double?)null : sum / numValues; } }
+        public double? Mean { get { return numValues == 0 ? null : sum / numValues; } }
 
         public double? StdDev
         {

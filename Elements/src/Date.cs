@@ -103,13 +103,13 @@ namespace Elements
         }
         private string f4()
         {
-            // months2 and months1 are indexed by the month number directly, so the arrays must
-            // keep something at index 0 or be offset to match.
-            return String.Format("{0} {1}, {2}", this.months2[month], this.day, this.year);
+            // monthAbbreviations and monthNames are indexed by the month number directly, so the
+            // arrays must keep something at index 0 or be offset to match.
+            return String.Format("{0} {1}, {2}", this.monthAbbreviations[month], this.day, this.year);
         }
         private string f5()
         {
-            return String.Format("{0} {1}, {2}", this.months1[month], this.day, this.year);
+            return String.Format("{0} {1}, {2}", this.monthNames[month], this.day, this.year);
         }
     }
 }

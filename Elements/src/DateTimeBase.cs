@@ -15,8 +15,8 @@ namespace Elements
         protected int second;
 
         // Indexed by the month number, so index 0 is unused.
-        protected readonly string[] months1 = { "", "January", "February", "March", "April", "May", "June", "July", "August", "September", "October", "November", "December" };
-        protected readonly string[] months2 = { "", "Jan", "Feb", "Mar", "Apr", "May", "Jun", "Jul", "Aug", "Sep", "Oct", "Nov", "Dec" };
+        protected readonly string[] monthNames = { "", "January", "February", "March", "April", "May", "June", "July", "August", "September", "October", "November", "December" };
+        protected readonly string[] monthAbbreviations = { "", "Jan", "Feb", "Mar", "Apr", "May", "Jun", "Jul", "Aug", "Sep", "Oct", "Nov", "Dec" };
 
         public override bool IsDateTime { get { return true; } }
 
@@ -31,8 +31,8 @@ namespace Elements
             int dd, mm, yy;
             if (!int.TryParse(m, out mm))
             {
-                mm = Array.FindIndex(months1, x => x.Length > 0 && string.Equals(x, m, StringComparison.OrdinalIgnoreCase));
-                if (mm < 0) mm = Array.FindIndex(months2, x => x.Length > 0 && string.Equals(x, m, StringComparison.OrdinalIgnoreCase));
+                mm = Array.FindIndex(monthNames, x => x.Length > 0 && string.Equals(x, m, StringComparison.OrdinalIgnoreCase));
+                if (mm < 0) mm = Array.FindIndex(monthAbbreviations, x => x.Length > 0 && string.Equals(x, m, StringComparison.OrdinalIgnoreCase));
             }
             if (!int.TryParse(d, out dd) || !int.TryParse(y, out yy) || mm < 1 || mm > 12 || yy < 1 || yy > 9999
                 || dd < 1 || dd > DateTime.DaysInMonth(yy, mm))

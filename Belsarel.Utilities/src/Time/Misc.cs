@@ -243,8 +243,7 @@ namespace Belsarel.Utilities.Time
         {
             // Whole milliseconds since the epoch, truncated toward zero; dates before 1970 give
             // negative values.
-            long ret = (long)(x - JavaScriptBaseDate).TotalMilliseconds;
-            return ret;
+            return (long)(x - JavaScriptBaseDate).TotalMilliseconds;
         }
 
 		/// <summary>
