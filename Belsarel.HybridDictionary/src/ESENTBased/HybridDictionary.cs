@@ -18,7 +18,7 @@ namespace Belsarel.HybridDictionary.ESENTBased
         private PersistentDictionary<T_KEY, T_VALUE> _onDisk;
         private bool _disposed;
         private long _MaxInMemory;
-        private bool _Ondisk;
+        private bool _switchedToDisk;
         private string _OndiskName;
         private string _patternName;
         private TimeSpan _cleanUpTimeSpan;
@@ -29,11 +29,11 @@ namespace Belsarel.HybridDictionary.ESENTBased
         {
             // The long maximum is only the default. When the caller gives a limit, it is
             // overwritten just below, so the switch to disk never happens unless a limit is given.
-            this._MaxInMemory = 0x7fffffffffffffffL;
+            this._MaxInMemory = long.MaxValue;
             this._patternName = "belsareltmp";
             // 24 hours: a temp folder matching the pattern that was last accessed longer ago than
             // this is deleted at construction.
-            this._cleanUpTimeSpan = new TimeSpan(0x18, 0, 0);
+            this._cleanUpTimeSpan = new TimeSpan(24, 0, 0);
             this._MaxInMemory = maxInMemory;
             this.initiate();
         }
@@ -41,9 +41,9 @@ namespace Belsarel.HybridDictionary.ESENTBased
         [MethodImpl(MethodImplOptions.NoInlining)]
         public HybridDictionary()
         {
-            this._MaxInMemory = 0x7fffffffffffffffL;
+            this._MaxInMemory = long.MaxValue;
             this._patternName = "belsareltmp";
-            this._cleanUpTimeSpan = new TimeSpan(0x18, 0, 0);
+            this._cleanUpTimeSpan = new TimeSpan(24, 0, 0);
             this.initiate();
         }
 
@@ -90,7 +90,7 @@ namespace Belsarel.HybridDictionary.ESENTBased
             // Once on disk, a key already in memory is added to memory again, so Dictionary throws
             // on the duplicate just as before. Every other key goes to disk. A key held on disk is
             // not checked against memory, and memory is not checked for a key on disk.
-            if (this._Ondisk)
+            if (this._switchedToDisk)
             {
                 if (this._inMemory.ContainsKey(key))
                 {
@@ -108,7 +108,7 @@ namespace Belsarel.HybridDictionary.ESENTBased
             // This runs after the insert, so the switch happens when the count first goes above
             // the limit. With a limit of 3, the fourth entry stays in memory and the fifth goes to
             // disk.
-            if ((this._inMemory.Count > this._MaxInMemory) && !this._Ondisk)
+            if ((this._inMemory.Count > this._MaxInMemory) && !this._switchedToDisk)
             {
                 this.switchToDisk();
             }
@@ -117,7 +117,7 @@ namespace Belsarel.HybridDictionary.ESENTBased
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Remove(T_KEY key)
         {
-            if (this._Ondisk)
+            if (this._switchedToDisk)
             {
                 if (this._inMemory.ContainsKey(key))
                 {
@@ -133,7 +133,7 @@ namespace Belsarel.HybridDictionary.ESENTBased
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool ContainsKey(T_KEY key)
         {
-            if (this._Ondisk)
+            if (this._switchedToDisk)
             {
                 if (this._inMemory.ContainsKey(key))
                 {
@@ -147,7 +147,7 @@ namespace Belsarel.HybridDictionary.ESENTBased
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void switchToDisk()
         {
-            if (!this._Ondisk)
+            if (!this._switchedToDisk)
             {
                 // The time gives the name its order and a new GUID keeps it unique between
                 // instances and processes. It starts with the pattern so that cleanup in later
@@ -155,7 +155,7 @@ namespace Belsarel.HybridDictionary.ESENTBased
                 this._OndiskName = Path.Combine(this._basePath, string.Format("{0}-{1}-{2}-{3}-{4}-{5}-{6}-{7}-{8}.db", new object[] { this._patternName, DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second, DateTime.Now.Millisecond, Guid.NewGuid().ToString("N") }));
                 // PersistentDictionary treats this path as a directory holding the database files.
                 this._onDisk = new PersistentDictionary<T_KEY, T_VALUE>(this._OndiskName);
-                this._Ondisk = true;
+                this._switchedToDisk = true;
             }
         }
 
@@ -194,7 +194,7 @@ namespace Belsarel.HybridDictionary.ESENTBased
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool TryGetValue(T_KEY key, out T_VALUE value)
         {
-            if (this._Ondisk)
+            if (this._switchedToDisk)
             {
                 if (this._inMemory.TryGetValue(key, out value))
                 {
@@ -228,7 +228,7 @@ namespace Belsarel.HybridDictionary.ESENTBased
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                if (this._Ondisk)
+                if (this._switchedToDisk)
                 {
                     T_VALUE found;
                     if (this._inMemory.TryGetValue(key, out found))
@@ -244,7 +244,7 @@ namespace Belsarel.HybridDictionary.ESENTBased
             [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
-                if (this._Ondisk)
+                if (this._switchedToDisk)
                 {
                     // Moves the key out of memory so it is held in only one place. Once on disk, a
                     // write through the indexer always lands on disk.
@@ -287,7 +287,7 @@ namespace Belsarel.HybridDictionary.ESENTBased
             get
             {
                 // Both stores together, since a key is held in only one of them.
-                if (this._Ondisk)
+                if (this._switchedToDisk)
                 {
                     return (this._inMemory.Count + this._onDisk.Count);
                 }

@@ -17,7 +17,7 @@ namespace Belsarel.HybridDictionary.ESENTBased
         private PersistentDictionary<T_KEY, bool> _onDisk;
         private bool _disposed;
         private long _MaxInMemory;
-        private bool _Ondisk;
+        private bool _switchedToDisk;
         private string _OndiskName;
         private string _patternName;
         private TimeSpan _cleanUpTimeSpan;
@@ -31,9 +31,9 @@ namespace Belsarel.HybridDictionary.ESENTBased
         [MethodImpl(MethodImplOptions.NoInlining)]
         public HybridHashSet(long maxInMemory)
         {
-            this._MaxInMemory = 0x7fffffffffffffffL;
+            this._MaxInMemory = long.MaxValue;
             this._patternName = "belsareltmp";
-            this._cleanUpTimeSpan = new TimeSpan(0x18, 0, 0);
+            this._cleanUpTimeSpan = new TimeSpan(24, 0, 0);
             this._MaxInMemory = maxInMemory;
             this.initiate();
         }
@@ -41,9 +41,9 @@ namespace Belsarel.HybridDictionary.ESENTBased
         [MethodImpl(MethodImplOptions.NoInlining)]
         public HybridHashSet()
         {
-            this._MaxInMemory = 0x7fffffffffffffffL;
+            this._MaxInMemory = long.MaxValue;
             this._patternName = "belsareltmp";
-            this._cleanUpTimeSpan = new TimeSpan(0x18, 0, 0);
+            this._cleanUpTimeSpan = new TimeSpan(24, 0, 0);
             this.initiate();
         }
 
@@ -81,20 +81,20 @@ namespace Belsarel.HybridDictionary.ESENTBased
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void switchToDisk()
         {
-            if (!this._Ondisk)
+            if (!this._switchedToDisk)
             {
                 // The name uses the same pattern as the dictionary, so cleanup in either class
                 // also removes the other's stale folders; a new GUID keeps it unique.
                 this._OndiskName = Path.Combine(this._basePath, string.Format("{0}-{1}-{2}-{3}-{4}-{5}-{6}-{7}-{8}.db", new object[] { this._patternName, DateTime.Now.Year, DateTime.Now.Month, DateTime.Now.Day, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second, DateTime.Now.Millisecond, Guid.NewGuid().ToString("N") }));
                 this._onDisk = new PersistentDictionary<T_KEY, bool>(this._OndiskName);
-                this._Ondisk = true;
+                this._switchedToDisk = true;
             }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Add(T_KEY key)
         {
-            if (this._Ondisk)
+            if (this._switchedToDisk)
             {
                 // Once on disk, a key already in memory is passed to HashSet.Add again, which
                 // ignores it, so memory does not grow after the switch. A key already on disk is
@@ -115,7 +115,7 @@ namespace Belsarel.HybridDictionary.ESENTBased
             }
             // Same rule as the dictionary: the switch happens when memory goes above the limit, so
             // memory holds limit + 1 keys.
-            if ((this._inMemory.Count > this._MaxInMemory) && !this._Ondisk)
+            if ((this._inMemory.Count > this._MaxInMemory) && !this._switchedToDisk)
             {
                 this.switchToDisk();
             }
@@ -130,7 +130,7 @@ namespace Belsarel.HybridDictionary.ESENTBased
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Contains(T_KEY key)
         {
-            if (this._Ondisk)
+            if (this._switchedToDisk)
             {
                 if (this._inMemory.Contains(key))
                 {
@@ -152,7 +152,7 @@ namespace Belsarel.HybridDictionary.ESENTBased
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                if (this._Ondisk)
+                if (this._switchedToDisk)
                 {
                     // Keys on disk are counted with the field rather than asking the disk store.
                     return (this._inMemory.Count + this._counterOndisk);
